@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.Animations.Rigging;
-using UnityEngine.Playables;
 using UnityEngine.UI;
 
 [ExecuteInEditMode] 

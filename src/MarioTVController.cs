@@ -2,7 +2,6 @@ using Plundertools;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using NES;
 using UnityHawk;
 
 /// <summary>

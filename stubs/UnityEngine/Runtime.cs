@@ -1,0 +1,260 @@
+// Stand-in for Unity's runtime statics: Time, Input (fed by StandIn.Host), Debug (logs kept in
+// StandIn.Host.Logs), Application, Screen, yield instructions and the script attributes.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public static class Time
+    {
+        static float s_DeltaTime, s_TimeScale = 1f, s_FixedDeltaTime = 0.02f;
+        internal static float fixedAccumulator;
+        public static float time { get; private set; }
+        public static float deltaTime => Engine.inFixedUpdate ? s_FixedDeltaTime : s_DeltaTime;
+        public static float unscaledDeltaTime { get; private set; }
+        public static float unscaledTime { get; private set; }
+        public static float realtimeSinceStartup { get; private set; }
+        public static double realtimeSinceStartupAsDouble => realtimeSinceStartup;
+        public static float fixedTime { get; private set; }
+        public static float fixedUnscaledDeltaTime => s_FixedDeltaTime;
+        public static float smoothDeltaTime => s_DeltaTime;
+        public static double timeAsDouble => time;
+        public static int frameCount { get; private set; }
+        public static float timeScale { get => s_TimeScale; set => s_TimeScale = Mathf.Max(0f, value); }
+        public static float fixedDeltaTime { get => s_FixedDeltaTime; set => s_FixedDeltaTime = value; }
+
+        internal static void Reset()
+        {
+            s_DeltaTime = 0f; s_TimeScale = 1f; s_FixedDeltaTime = 0.02f; fixedAccumulator = 0f;
+            time = unscaledDeltaTime = unscaledTime = realtimeSinceStartup = fixedTime = 0f;
+            frameCount = 0;
+        }
+
+        internal static void Advance(float dt)
+        {
+            frameCount++;
+            s_DeltaTime = dt * s_TimeScale;
+            unscaledDeltaTime = dt;
+            unscaledTime += dt;
+            realtimeSinceStartup += dt;
+            time += s_DeltaTime;
+            fixedAccumulator += s_DeltaTime;
+        }
+
+        internal static void FixedStepDone() => fixedTime += s_FixedDeltaTime;
+    }
+
+    public enum KeyCode
+    {
+        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
+        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
+        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+        Delete = 127,
+        UpArrow = 273, DownArrow, RightArrow, LeftArrow, Insert, Home, End, PageUp, PageDown,
+        F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
+        RightShift = 303, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt,
+        LeftCommand = 310, RightCommand = 309,
+        Mouse0 = 323, Mouse1, Mouse2
+    }
+
+    public static class Input
+    {
+        internal static readonly HashSet<string> held = new HashSet<string>(), down = new HashSet<string>(), up = new HashSet<string>();
+        internal static readonly List<(string key, bool down)> pending = new List<(string, bool)>();
+        internal static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
+        public static Vector3 mousePosition { get; internal set; }
+
+        internal static void Reset()
+        {
+            held.Clear(); down.Clear(); up.Clear(); pending.Clear(); axes.Clear();
+            mousePosition = Vector3.zero;
+        }
+
+        internal static void BeginFrame()
+        {
+            down.Clear(); up.Clear();
+            foreach (var (key, isDown) in pending)
+            {
+                if (isDown && held.Add(key)) down.Add(key);
+                else if (!isDown && held.Remove(key)) up.Add(key);
+            }
+            pending.Clear();
+        }
+
+        internal static string K(KeyCode k) => "key:" + k;
+        internal static string M(int b) => "mouse:" + b;
+        internal static string B(string b) => "button:" + b;
+
+        public static bool GetKey(KeyCode key) => held.Contains(K(key));
+        public static bool GetKeyDown(KeyCode key) => down.Contains(K(key));
+        public static bool GetKeyUp(KeyCode key) => up.Contains(K(key));
+        public static bool GetMouseButton(int button) => held.Contains(M(button));
+        public static bool GetMouseButtonDown(int button) => down.Contains(M(button));
+        public static bool GetMouseButtonUp(int button) => up.Contains(M(button));
+        public static bool GetButton(string name) => held.Contains(B(name));
+        public static bool GetButtonDown(string name) => down.Contains(B(name));
+        public static bool GetButtonUp(string name) => up.Contains(B(name));
+        public static float GetAxis(string name) => axes.TryGetValue(name, out var v) ? v : 0f;
+        public static float GetAxisRaw(string name) => GetAxis(name);
+        public static bool anyKey => held.Count > 0;
+        public static bool anyKeyDown => down.Count > 0;
+        public static Vector2 mouseScrollDelta => new Vector2(0f, GetAxis("Mouse ScrollWheel"));
+    }
+
+    public enum LogType { Error, Assert, Warning, Log, Exception }
+
+    public static class Debug
+    {
+        static void Write(string kind, object message)
+        {
+            string line = $"{kind}: {message}";
+            StandIn.Host.logs.Add(line);
+            Console.WriteLine(line);
+        }
+        public static void Log(object message) => Write("Log", message);
+        public static void Log(object message, Object context) => Write("Log", message);
+        public static void LogFormat(string format, params object[] args) => Write("Log", string.Format(format, args));
+        public static void LogWarning(object message) => Write("Warning", message);
+        public static void LogWarning(object message, Object context) => Write("Warning", message);
+        public static void LogWarningFormat(string format, params object[] args) => Write("Warning", string.Format(format, args));
+        public static void LogError(object message) => Write("Error", message);
+        public static void LogError(object message, Object context) => Write("Error", message);
+        public static void LogErrorFormat(string format, params object[] args) => Write("Error", string.Format(format, args));
+        public static void LogException(Exception exception) => Write("Error", exception);
+        public static void LogException(Exception exception, Object context) => Write("Error", exception);
+        public static void DrawLine(Vector3 start, Vector3 end) { }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f, bool depthTest = true) { }
+        public static void DrawRay(Vector3 start, Vector3 dir) { }
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f, bool depthTest = true) { }
+        public static void Assert(bool condition) { if (!condition) Write("Error", "Assertion failed"); }
+        public static void Assert(bool condition, object message) { if (!condition) Write("Error", message); }
+    }
+
+    public enum RuntimePlatform { WindowsEditor, OSXEditor, LinuxEditor, WindowsPlayer, LinuxPlayer }
+
+    public static class Application
+    {
+        public static bool isPlaying => StandIn.Host.Playing;
+        public static bool isEditor => true;
+        public static RuntimePlatform platform => RuntimePlatform.LinuxEditor;
+        public static string dataPath => StandIn.Host.DataPath;
+        public static string streamingAssetsPath => System.IO.Path.Combine(StandIn.Host.DataPath, "StreamingAssets");
+        public static string persistentDataPath => System.IO.Path.GetTempPath();
+        public static int targetFrameRate { get; set; } = -1;
+        public static bool isFocused => true;
+        public static void Quit() => StandIn.Host.Quit();
+        internal static void Reset() => targetFrameRate = -1;
+    }
+
+    public static class Screen
+    {
+        public static int width { get; internal set; } = 1920;
+        public static int height { get; internal set; } = 1080;
+        public static float dpi => 96f;
+    }
+
+    public class YieldInstruction { }
+
+    public sealed class WaitForSeconds : YieldInstruction
+    {
+        internal float m_Seconds;
+        public WaitForSeconds(float seconds) { m_Seconds = seconds; }
+    }
+
+    public sealed class WaitForEndOfFrame : YieldInstruction { }
+    public sealed class WaitForFixedUpdate : YieldInstruction { }
+
+    public abstract class CustomYieldInstruction : IEnumerator
+    {
+        public abstract bool keepWaiting { get; }
+        public object Current => null;
+        public bool MoveNext() => keepWaiting;
+        public virtual void Reset() { }
+    }
+
+    public class WaitForSecondsRealtime : CustomYieldInstruction
+    {
+        public float waitTime { get; set; }
+        public WaitForSecondsRealtime(float time) { waitTime = time; }
+        public override bool keepWaiting => false;
+    }
+
+    public sealed class WaitUntil : CustomYieldInstruction
+    {
+        readonly Func<bool> predicate;
+        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
+        public override bool keepWaiting => !predicate();
+    }
+
+    public sealed class WaitWhile : CustomYieldInstruction
+    {
+        readonly Func<bool> predicate;
+        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
+        public override bool keepWaiting => predicate();
+    }
+
+    public sealed class Coroutine : YieldInstruction
+    {
+        internal MonoBehaviour owner;
+        internal IEnumerator root;
+        internal string methodName;
+        internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+        internal object wait;
+        internal float waitUntil;
+        internal bool done;
+    }
+
+    // ---- attributes the scripts carry ----
+    [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
+    [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property | AttributeTargets.Class, Inherited = true, AllowMultiple = false)]
+    public abstract class PropertyAttribute : Attribute { }
+    public sealed class HeaderAttribute : PropertyAttribute { public readonly string header; public HeaderAttribute(string header) { this.header = header; } }
+    public sealed class TooltipAttribute : PropertyAttribute { public readonly string tooltip; public TooltipAttribute(string tooltip) { this.tooltip = tooltip; } }
+    public sealed class SpaceAttribute : PropertyAttribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
+    public sealed class RangeAttribute : PropertyAttribute { public readonly float min, max; public RangeAttribute(float min, float max) { this.min = min; this.max = max; } }
+    public sealed class MinAttribute : PropertyAttribute { public readonly float min; public MinAttribute(float min) { this.min = min; } }
+    public sealed class TextAreaAttribute : PropertyAttribute { public TextAreaAttribute() { } public TextAreaAttribute(int minLines, int maxLines) { } }
+    public sealed class MultilineAttribute : PropertyAttribute { public MultilineAttribute() { } public MultilineAttribute(int lines) { } }
+    public sealed class ColorUsageAttribute : PropertyAttribute { public ColorUsageAttribute(bool showAlpha) { } public ColorUsageAttribute(bool showAlpha, bool hdr) { } }
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
+    public sealed class RequireComponent : Attribute
+    {
+        internal readonly Type m_Type0, m_Type1, m_Type2;
+        public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
+        public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
+        public RequireComponent(Type a, Type b, Type c) { m_Type0 = a; m_Type1 = b; m_Type2 = c; }
+    }
+    [AttributeUsage(AttributeTargets.Class, Inherited = true)] public sealed class ExecuteInEditMode : Attribute { }
+    [AttributeUsage(AttributeTargets.Class, Inherited = true)] public sealed class ExecuteAlways : Attribute { }
+    [AttributeUsage(AttributeTargets.Class, Inherited = true)] public sealed class DisallowMultipleComponent : Attribute { }
+    [AttributeUsage(AttributeTargets.Class)] public sealed class SelectionBase : Attribute { }
+    [AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } public AddComponentMenu(string menuName, int order) { } }
+    [AttributeUsage(AttributeTargets.Class)] public sealed class DefaultExecutionOrder : Attribute { public DefaultExecutionOrder(int order) { } }
+    [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
+    public sealed class ContextMenu : Attribute
+    {
+        public readonly string menuItem;
+        public ContextMenu(string itemName) { menuItem = itemName; }
+        public ContextMenu(string itemName, bool isValidateFunction) { menuItem = itemName; }
+    }
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class CreateAssetMenuAttribute : Attribute
+    {
+        public string menuName { get; set; }
+        public string fileName { get; set; }
+        public int order { get; set; }
+    }
+}
+
+namespace UnityEngine.Serialization
+{
+    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
+    public sealed class FormerlySerializedAsAttribute : Attribute
+    {
+        public FormerlySerializedAsAttribute(string oldName) { this.oldName = oldName; }
+        public string oldName { get; }
+    }
+}
