@@ -45,7 +45,11 @@ namespace StandIn
             mousePosition = Vector3.zero;
             Playing = true;
             DataPath = FindDataPath();
-            StandInState.ResetAll();
+            RenderSettings.Reset();
+            Gizmos.Reset();
+            RenderTexture.active = null;
+            DG.Tweening.DOTween.ResetStandIn();
+            UnityEngine.EventSystems.UiStandIn.Reset();
         }
 
         public static void Frame(float dt = 1f / 60f) => Engine.Frame(dt);
@@ -99,20 +103,11 @@ namespace StandIn
             if (sceneToLoad is int i)
             {
                 sceneToLoad = null;
-                foreach (var go in Engine.SceneObjects(true).ToArrayList())
+                foreach (var go in new List<GameObject>(Engine.SceneObjects(true)))
                     if (go.transform.parent == null) Object.DestroyImmediate(go);
                 activeScene = i;
                 scenes[i]();
             }
         }
-
-        static List<GameObject> ToArrayList(this IEnumerable<GameObject> e) => new List<GameObject>(e);
-    }
-
-    // Each stand-in with static state registers its reset here (called by Host.Reset).
-    internal static class StandInState
-    {
-        internal static readonly List<Action> resets = new List<Action>();
-        internal static void ResetAll() { foreach (var r in resets) r(); }
     }
 }

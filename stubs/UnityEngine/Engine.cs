@@ -36,16 +36,17 @@ namespace UnityEngine
         }
 
         // ---- messages ----
-        internal static MethodInfo FindMethod(Type type, string name)
+        // A message method takes the message's arguments, or none.
+        internal static MethodInfo FindMethod(Type type, string name, int argCount = 0)
         {
-            if (methodCache.TryGetValue((type, name), out var m)) return m;
+            if (methodCache.TryGetValue((type, name + "/" + argCount), out var m)) return m;
             for (var t = type; t != null && t != typeof(object); t = t.BaseType)
             {
                 m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                    .FirstOrDefault(x => x.Name == name);
+                    .FirstOrDefault(x => x.Name == name && (x.GetParameters().Length == argCount || x.GetParameters().Length == 0));
                 if (m != null) break;
             }
-            methodCache[(type, name)] = m;
+            methodCache[(type, name + "/" + argCount)] = m;
             return m;
         }
 
@@ -53,10 +54,9 @@ namespace UnityEngine
 
         internal static object Invoke(object target, string name, bool rethrow, params object[] args)
         {
-            var m = FindMethod(target.GetType(), name);
+            var m = FindMethod(target.GetType(), name, args.Length);
             if (m == null) return null;
-            var ps = m.GetParameters();
-            object[] callArgs = ps.Length == 0 ? null : ps.Select((p, i) => i < args.Length ? args[i] : p.DefaultValue).ToArray();
+            object[] callArgs = m.GetParameters().Length == 0 ? null : args;
             try
             {
                 var result = m.Invoke(target, callArgs);

@@ -217,7 +217,7 @@ namespace UnityEngine
         public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
         public Coroutine StartCoroutine(string methodName, object value)
         {
-            var m = Engine.FindMethod(GetType(), methodName);
+            var m = Engine.FindMethod(GetType(), methodName, value == null ? 0 : 1);
             if (m == null) { Debug.LogError($"Coroutine '{methodName}' couldn't be started!"); return null; }
             var routine = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value });
             return Engine.StartCoroutine(this, routine, methodName);
