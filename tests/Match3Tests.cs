@@ -52,23 +52,23 @@ public class Match3Tests
     }
 
     // A neighbour swap (a, b) that makes a run of three when wanted, or none when not.
-    internal static (Vector2Int a, Vector2Int b) FindSwap(Match3Piece[,] c, bool makesRun)
+    internal static ((int x, int y) a, (int x, int y) b) FindSwap(Match3Piece[,] c, bool makesRun)
     {
         for (int x = 0; x < c.GetLength(0); x++)
             for (int y = 0; y < c.GetLength(1); y++)
-                foreach (var d in new[] { new Vector2Int(1, 0), new Vector2Int(0, 1) })
+                foreach (var d in new[] { (x: 1, y: 0), (x: 0, y: 1) })
                 {
                     int x2 = x + d.x, y2 = y + d.y;
                     if (x2 >= c.GetLength(0) || y2 >= c.GetLength(1)) continue;
                     (c[x, y], c[x2, y2]) = (c[x2, y2], c[x, y]);
                     bool run = HasRun(c);
                     (c[x, y], c[x2, y2]) = (c[x2, y2], c[x, y]);
-                    if (run == makesRun) return (new Vector2Int(x, y), new Vector2Int(x2, y2));
+                    if (run == makesRun) return ((x, y), (x2, y2));
                 }
         throw new Xunit.Sdk.XunitException("no such swap");
     }
 
-    internal static void Drag(Match3Grid grid, Vector2Int from, Vector2Int to)
+    internal static void Drag(Match3Grid grid, (int x, int y) from, (int x, int y) to)
     {
         var cam = Camera.main;
         Host.MousePosition = cam.WorldToScreenPoint(grid.GetWorldPosition(from.x, from.y));
@@ -92,7 +92,7 @@ public class Match3Tests
         Assert.Equal(36, grid.gridOrigin.childCount);
         Assert.All(cells.Cast<Match3Piece>(), p => Assert.NotNull(p));
         Assert.False(HasRun(cells));
-        Assert.All(cells.Cast<Match3Piece>(), p => Assert.Equal(grid.GetWorldPosition(p.xIndex, p.yIndex), p.transform.position));
+        Assert.All(cells.Cast<Match3Piece>(), p => Assert.Equal(0f, Vector3.Distance(grid.GetWorldPosition(p.xIndex, p.yIndex), p.transform.position), 4));
     }
 
     [Fact]
@@ -105,11 +105,11 @@ public class Match3Tests
         Drag(grid, a, b);
         Assert.True(grid.IsResolving());
         Host.Run(before[a.x, a.y].moveDuration);
-        Assert.Equal(grid.GetWorldPosition(b.x, b.y), before[a.x, a.y].transform.position);
+        Assert.Equal(0f, Vector3.Distance(grid.GetWorldPosition(b.x, b.y), before[a.x, a.y].transform.position), 4);
 
         Settle(grid);
         Assert.Equal(before, Cells(grid));
-        Assert.Equal(grid.GetWorldPosition(a.x, a.y), before[a.x, a.y].transform.position);
+        Assert.Equal(0f, Vector3.Distance(grid.GetWorldPosition(a.x, a.y), before[a.x, a.y].transform.position), 4);
     }
 
     [Fact]

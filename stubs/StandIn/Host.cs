@@ -50,6 +50,7 @@ namespace StandIn
             RenderTexture.active = null;
             DG.Tweening.DOTween.ResetStandIn();
             UnityEngine.EventSystems.UiStandIn.Reset();
+            Yarn.Unity.YarnStandIn.Reset();
         }
 
         public static void Frame(float dt = 1f / 60f) => Engine.Frame(dt);

@@ -41,11 +41,12 @@ namespace UnityEngine
         internal Bounds WorldBox(Vector3 position, Quaternion rotation)
         {
             var lb = LocalBox;
-            var m = Matrix4x4.TRS(position, rotation, transform.lossyScale);
-            var b = new Bounds(m.MultiplyPoint3x4(lb.center), Vector3.zero);
+            var scale = transform.lossyScale;
+            var b = new Bounds(position + rotation * Vector3.Scale(scale, lb.center), Vector3.zero);
             var mn = lb.min; var mx = lb.max;
             for (int i = 0; i < 8; i++)
-                b.Encapsulate(m.MultiplyPoint3x4(new Vector3((i & 1) == 0 ? mn.x : mx.x, (i & 2) == 0 ? mn.y : mx.y, (i & 4) == 0 ? mn.z : mx.z)));
+                b.Encapsulate(position + rotation * Vector3.Scale(scale,
+                    new Vector3((i & 1) == 0 ? mn.x : mx.x, (i & 2) == 0 ? mn.y : mx.y, (i & 4) == 0 ? mn.z : mx.z)));
             return b;
         }
         public Bounds bounds => WorldBox(transform.position, transform.rotation);
@@ -279,7 +280,7 @@ namespace UnityEngine
         {
             var b = new Bounds(p0, Vector3.zero);
             b.Encapsulate(p1);
-            b.Expand(radius * 2f);
+            b.size += Vector3.one * radius * 2f;
             return b;
         }
 

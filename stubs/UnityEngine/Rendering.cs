@@ -113,11 +113,12 @@ namespace UnityEngine
             foreach (var file in Directory.EnumerateFiles(dir, "*.shader", SearchOption.AllDirectories))
             {
                 var m = Regex.Match(File.ReadAllText(file), "^\\s*Shader\\s+\"([^\"]+)\"", RegexOptions.Multiline);
-                if (m.Success && m.Groups[1].Value == name) return new Shader { name = name };
+                if (m.Success && m.Groups[1].Value == name) return new Shader { name = name, isSupported = true };
             }
             return null;
         }
-        public static int PropertyToID(string name) => name.GetHashCode();
+        // Only shaders found in a *.shader file exist here, and each of those counts as supported.
+        public bool isSupported { get; private set; }
     }
 
     public class Material : Object
@@ -141,8 +142,6 @@ namespace UnityEngine
         public int GetInt(string n) => (int)Get<float>(n);
         public void SetColor(string n, Color v) => props[n] = v;
         public Color GetColor(string n) => Get<Color>(n);
-        public void SetVector(string n, Vector4 v) => props[n] = v;
-        public Vector4 GetVector(string n) => Get<Vector4>(n);
         public void SetTexture(string n, Texture v) => props[n] = v;
         public Texture GetTexture(string n) => Get<Texture>(n);
         public void EnableKeyword(string k) => props["keyword:" + k] = true;
@@ -244,8 +243,7 @@ namespace UnityEngine
     {
         public static readonly List<string> calls = new List<string>();
         public static Color color { get; set; } = Color.white;
-        public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
-        internal static void Reset() { calls.Clear(); color = Color.white; matrix = Matrix4x4.identity; }
+        internal static void Reset() { calls.Clear(); color = Color.white; }
         public static void DrawLine(Vector3 a, Vector3 b) => calls.Add($"Line {a} {b}");
         public static void DrawRay(Vector3 from, Vector3 dir) => calls.Add($"Ray {from} {dir}");
         public static void DrawWireSphere(Vector3 c, float r) => calls.Add($"WireSphere {c} {r}");
