@@ -18,21 +18,18 @@ namespace DG.Tweening
 {
     public delegate void TweenCallback();
 
-    public enum Ease { Unset, Linear, InSine, OutSine, InOutSine, InQuad, OutQuad, InOutQuad, InCubic, OutCubic, InOutCubic, InQuart, OutQuart, InOutQuart }
-    public enum LoopType { Restart, Yoyo }
-    public enum RotateMode { Fast, FastBeyond360, WorldAxisAdd, LocalAxisAdd }
+    public enum Ease { Unset, Linear, InQuad, OutQuad, InOutQuad, InQuart }
 
     public abstract class Tween
     {
         internal float duration;
         internal Ease ease = Ease.OutQuad;
         internal int loops = 1;
-        internal LoopType loopType;
         internal bool speedBased;
         internal object target;
         internal GameObject link;
-        internal TweenCallback onComplete, onKill, onUpdate;
-        internal bool active = true, started, completed, playing = true;
+        internal TweenCallback onComplete, onKill;
+        internal bool active = true, started, completed;
         internal float elapsed;
         internal Sequence parent;
 
@@ -62,7 +59,6 @@ namespace DG.Tweening
         {
             float d = Duration;
             float p = d > 0f ? Mathf.Clamp01(to / d) : 1f;
-            if (loopType == LoopType.Yoyo && loop % 2 == 1) p = 1f - p;
             apply(DOTween.Evaluate(ease, p));
         }
     }
@@ -88,7 +84,7 @@ namespace DG.Tweening
 
         internal override void Render(float from, float to, int loop)
         {
-            if (from <= 0f && loop > 0 && loopType == LoopType.Restart)
+            if (from <= 0f && loop > 0)
                 foreach (var (at, t) in items) if (t.started) t.Render(0f, 0f, 0);
             foreach (var (at, t) in items)
             {
@@ -164,20 +160,13 @@ namespace DG.Tweening
         }
 
         public static bool IsTweening(object target, bool alsoCheckIfIsPlaying = false) =>
-            All().Any(t => t.active && !t.completed && Equals(t.target, target) && (!alsoCheckIfIsPlaying || t.playing));
+            All().Any(t => t.active && !t.completed && Equals(t.target, target));
 
         public static int Kill(object target, bool complete = false)
         {
             var found = tweens.Where(t => t.active && Equals(t.target, target)).ToList();
             foreach (var t in found) t.Kill(complete);
             return found.Count;
-        }
-
-        public static int KillAll(bool complete = false)
-        {
-            var all = tweens.ToList();
-            foreach (var t in all) t.Kill(complete);
-            return all.Count;
         }
 
         static IEnumerable<Tween> All()
@@ -202,14 +191,13 @@ namespace DG.Tweening
         {
             foreach (var t in tweens.ToArray())
             {
-                if (!t.active || !t.playing) continue;
+                if (!t.active) continue;
                 if (t.TargetGone) { t.Kill(false); continue; }
                 if (!t.started) { t.started = true; t.Startup(); }
                 float total = t.loops < 0 ? float.PositiveInfinity : t.Duration * t.loops;
                 float next = Mathf.Min(t.elapsed + dt, total);
                 Drive(t, t.elapsed, next);
                 t.elapsed = next;
-                t.onUpdate?.Invoke();
                 if (t.active && next >= total) Finish(t);
             }
             tweens.RemoveAll(t => !t.active);
@@ -265,17 +253,9 @@ namespace DG.Tweening
             switch (ease)
             {
                 case Ease.Linear: return p;
-                case Ease.InSine: return 1f - Mathf.Cos(p * Mathf.PI / 2f);
-                case Ease.OutSine: return Mathf.Sin(p * Mathf.PI / 2f);
-                case Ease.InOutSine: return -(Mathf.Cos(Mathf.PI * p) - 1f) / 2f;
                 case Ease.InQuad: return p * p;
                 case Ease.InOutQuad: return p < 0.5f ? 2f * p * p : 1f - Mathf.Pow(-2f * p + 2f, 2f) / 2f;
-                case Ease.InCubic: return p * p * p;
-                case Ease.OutCubic: return 1f - Mathf.Pow(1f - p, 3f);
-                case Ease.InOutCubic: return p < 0.5f ? 4f * p * p * p : 1f - Mathf.Pow(-2f * p + 2f, 3f) / 2f;
                 case Ease.InQuart: return p * p * p * p;
-                case Ease.OutQuart: return 1f - Mathf.Pow(1f - p, 4f);
-                case Ease.InOutQuart: return p < 0.5f ? 8f * p * p * p * p : 1f - Mathf.Pow(-2f * p + 2f, 4f) / 2f;
                 default: return 1f - (1f - p) * (1f - p); // OutQuad, also for Unset
             }
         }
@@ -284,14 +264,12 @@ namespace DG.Tweening
     public static class TweenSettingsExtensions
     {
         public static T SetEase<T>(this T t, Ease ease) where T : Tween { t.ease = ease; return t; }
-        public static T SetLoops<T>(this T t, int loops, LoopType loopType = LoopType.Restart) where T : Tween
-        { t.loops = loops == 0 ? 1 : loops; t.loopType = loopType; return t; }
+        public static T SetLoops<T>(this T t, int loops) where T : Tween { t.loops = loops == 0 ? 1 : loops; return t; }
         public static T SetSpeedBased<T>(this T t, bool isSpeedBased = true) where T : Tween { t.speedBased = isSpeedBased; return t; }
         public static T SetTarget<T>(this T t, object target) where T : Tween { t.target = target; return t; }
         public static T SetLink<T>(this T t, GameObject gameObject) where T : Tween { t.link = gameObject; return t; }
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { t.onComplete = action; return t; }
         public static T OnKill<T>(this T t, TweenCallback action) where T : Tween { t.onKill = action; return t; }
-        public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween { t.onUpdate = action; return t; }
 
         public static Sequence Append(this Sequence s, Tween t) { s.Add(s.end, t); return s; }
         public static Sequence Join(this Sequence s, Tween t)
@@ -309,10 +287,6 @@ namespace DG.Tweening
     {
         public static void Kill(this Tween t, bool complete = false) => DOTween.KillTween(t, complete);
         public static bool IsActive(this Tween t) => t.active;
-        public static bool IsPlaying(this Tween t) => t.active && t.playing && !t.completed;
-        public static T Play<T>(this T t) where T : Tween { t.playing = true; return t; }
-        public static T Pause<T>(this T t) where T : Tween { t.playing = false; return t; }
-        public static void Complete(this Tween t) => DOTween.KillTween(t, true);
         public static CustomYieldInstruction WaitForCompletion(this Tween t) => new TweenCompletion(t);
     }
 
@@ -330,7 +304,7 @@ namespace DG.Tweening
         public static Tweener DOScale(this Transform t, float endValue, float duration) => t.DOScale(Vector3.one * endValue, duration);
         public static Tweener DORotateQuaternion(this Transform t, Quaternion endValue, float duration) =>
             DOTween.Make(t, () => t.rotation, v => t.rotation = v, Quaternion.SlerpUnclamped, endValue, duration, Quaternion.Angle);
-        public static Tweener DOLocalRotate(this Transform t, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast) =>
+        public static Tweener DOLocalRotate(this Transform t, Vector3 endValue, float duration) =>
             DOTween.Make(t, () => t.localRotation, v => t.localRotation = v, Quaternion.SlerpUnclamped, Quaternion.Euler(endValue), duration, Quaternion.Angle);
 
         // Plain shake: damped sine offsets on the local position with random phases; ends at the start.

@@ -13,7 +13,6 @@ namespace UnityEngine
     public class Animator : Behaviour
     {
         public float speed = 1f;
-        public bool applyRootMotion;
         // Seconds of animation played so far (the stand-in's record of advancing).
         public float playbackTime { get; private set; }
         readonly Dictionary<AvatarIKGoal, (Vector3 pos, Quaternion rot, float posW, float rotW)> goals =
@@ -51,14 +50,12 @@ namespace UnityEngine
     public class AnimationState
     {
         public string name;
-        public float time, speed = 1f, weight = 1f, length = 1f;
-        public bool enabled;
+        public float time;
     }
 
     public class Animation : Behaviour
     {
         readonly Dictionary<string, AnimationState> states = new Dictionary<string, AnimationState>();
-        public bool playAutomatically = true;
         public AnimationState this[string name]
         {
             get
@@ -67,9 +64,5 @@ namespace UnityEngine
                 return s;
             }
         }
-        public bool isPlaying => states.Values.Any(s => s.enabled);
-        public bool Play(string name) { this[name].enabled = true; return true; }
-        public void Sample() { }
-        public void Stop() { foreach (var s in states.Values) s.enabled = false; }
     }
 }

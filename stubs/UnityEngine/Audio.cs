@@ -19,10 +19,8 @@ namespace UnityEngine
     public class AudioClip : AudioResource
     {
         public float length { get; internal set; }
-        public int frequency { get; internal set; } = 44100;
-        public int channels { get; internal set; } = 1;
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            new AudioClip { name = name, length = (float)lengthSamples / frequency, channels = channels, frequency = frequency };
+            new AudioClip { name = name, length = (float)lengthSamples / frequency };
     }
 
     public class AudioSource : Behaviour
@@ -36,7 +34,6 @@ namespace UnityEngine
 
         public AudioClip clip { get => resource as AudioClip; set => resource = value; }
         public bool isPlaying => playStartedAt >= 0f && (loop || Time.time - playStartedAt < playLength);
-        public float time => isPlaying ? Time.time - playStartedAt : 0f;
 
         void Awake() { if (playOnAwake && resource != null && Application.isPlaying) Play(); }
 
@@ -46,15 +43,6 @@ namespace UnityEngine
             float len = clip != null ? clip.length : 0f;
             playLength = len / Mathf.Max(0.0001f, Mathf.Abs(pitch));
         }
-        public void Stop() => playStartedAt = -1f;
-        public void PlayOneShot(AudioClip c) => PlayOneShot(c, 1f);
-        public void PlayOneShot(AudioClip c, float volumeScale)
-        {
-            if (c == null) return;
-            playStartedAt = Time.time;
-            playLength = Mathf.Max(isPlaying ? playLength : 0f, c.length / Mathf.Max(0.0001f, Mathf.Abs(pitch)));
-        }
-
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position) => PlayClipAtPoint(clip, position, 1f);
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume)
         {
@@ -96,7 +84,7 @@ namespace UnityEngine
                 i += 8 + size + (size & 1);
             }
             float length = (float)dataSize / (Math.Max(1, channels) * Math.Max(1, bits / 8) * Math.Max(1, rate));
-            return new AudioClip { name = name, length = length, channels = channels, frequency = rate };
+            return new AudioClip { name = name, length = length };
         }
     }
 

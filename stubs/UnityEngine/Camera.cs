@@ -5,7 +5,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
 
     public class Camera : Behaviour
     {
@@ -13,17 +12,13 @@ namespace UnityEngine
         public bool orthographic;
         public float orthographicSize = 5f;
         public float nearClipPlane = 0.3f;
-        public float farClipPlane = 1000f;
         public Rect rect = new Rect(0f, 0f, 1f, 1f);
         public RenderTexture targetTexture;
-        public int cullingMask = -1;
         public float depth;
-        public Color backgroundColor = Color.black;
-        public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
+        public int cullingMask = -1;
 
         public static Camera main =>
             Engine.FindAll<Camera>(false).FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera"));
-        public static Camera[] allCameras => Engine.FindAll<Camera>(false).Where(c => c.enabled).ToArray();
 
         public Rect pixelRect
         {
@@ -34,8 +29,6 @@ namespace UnityEngine
                 return new Rect(rect.x * w, rect.y * h, rect.width * w, rect.height * h);
             }
         }
-        public int pixelWidth => (int)pixelRect.width;
-        public int pixelHeight => (int)pixelRect.height;
         public float aspect => pixelRect.height > 0f ? pixelRect.width / pixelRect.height : 1f;
 
         // Camera space: x right, y up, z forward (distance along the view).
@@ -69,19 +62,6 @@ namespace UnityEngine
             return new Vector3(r.x + (nx + 1f) * 0.5f * r.width, r.y + (ny + 1f) * 0.5f * r.height, local.z);
         }
 
-        public Vector3 ViewportToWorldPoint(Vector3 v)
-        {
-            var r = pixelRect;
-            return ScreenToWorldPoint(new Vector3(r.x + v.x * r.width, r.y + v.y * r.height, v.z));
-        }
-
-        public Vector3 WorldToViewportPoint(Vector3 world)
-        {
-            var s = WorldToScreenPoint(world);
-            var r = pixelRect;
-            return new Vector3((s.x - r.x) / r.width, (s.y - r.y) / r.height, s.z);
-        }
-
         public Ray ScreenPointToRay(Vector3 p)
         {
             var near = ScreenToWorldPoint(new Vector3(p.x, p.y, nearClipPlane));
@@ -89,14 +69,5 @@ namespace UnityEngine
             return new Ray(near, near - transform.position);
         }
 
-        public Ray ViewportPointToRay(Vector3 v)
-        {
-            var r = pixelRect;
-            return ScreenPointToRay(new Vector3(r.x + v.x * r.width, r.y + v.y * r.height, 0f));
-        }
-
-        // No renderer: a render records that it happened.
-        public int renderCount { get; private set; }
-        public void Render() => renderCount++;
     }
 }

@@ -249,11 +249,6 @@ namespace UnityEngine
             return co;
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner, Predicate<Coroutine> which)
-        {
-            foreach (var c in coroutines.Where(c => c.owner == owner && which(c)).ToArray()) { c.done = true; coroutines.Remove(c); }
-        }
-
         static void Step(Coroutine co)
         {
             while (true)
@@ -300,12 +295,6 @@ namespace UnityEngine
                 Step(co);
                 if (co.done) coroutines.Remove(co);
             }
-        }
-
-        internal static IEnumerator InvokeLater(MonoBehaviour target, string method, float time)
-        {
-            yield return new WaitForSeconds(time);
-            Send(target, method);
         }
 
         // ---- the frame ----
@@ -422,7 +411,7 @@ namespace UnityEngine
             made.Add(go);
             var st = src.transform;
             if (st is RectTransform srt)
-                ReplaceTransform(go, new RectTransform { anchorMin = srt.anchorMin, anchorMax = srt.anchorMax, sizeDelta = srt.sizeDelta, pivot = srt.pivot });
+                ReplaceTransform(go, new RectTransform { sizeDelta = srt.sizeDelta, pivot = srt.pivot });
             var t = go.transform;
             t.m_LocalPosition = st.m_LocalPosition; t.m_LocalRotation = st.m_LocalRotation; t.m_LocalScale = st.m_LocalScale;
             map[src] = go; map[st] = t;

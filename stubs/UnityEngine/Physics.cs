@@ -9,8 +9,7 @@ namespace UnityEngine
 {
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
     public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
-    public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
-    public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
+    public enum ForceMode { Force }
 
     [Flags]
     public enum RigidbodyConstraints
@@ -51,8 +50,6 @@ namespace UnityEngine
         }
         public Bounds bounds => WorldBox(transform.position, transform.rotation);
         public Vector3 ClosestPoint(Vector3 position) => bounds.ClosestPoint(position);
-        public Vector3 ClosestPointOnBounds(Vector3 position) => bounds.ClosestPoint(position);
-        public bool Raycast(Ray ray, out RaycastHit hit, float maxDistance) => Physics.RayBox(this, ray, maxDistance, out hit);
         internal bool Live => m_Enabled && !m_Destroyed && gameObject.inScene && gameObject.activeInHierarchy;
     }
 
@@ -87,19 +84,10 @@ namespace UnityEngine
         }
     }
 
+    // Plain: a mesh answers with the unit box around its transform.
     public class MeshCollider : Collider
     {
-        public Mesh sharedMesh;
         public bool convex;
-        internal override Bounds LocalBox
-        {
-            get
-            {
-                if (sharedMesh == null || sharedMesh.vertices.Length == 0) return new Bounds(Vector3.zero, Vector3.one);
-                sharedMesh.RecalculateBounds();
-                return sharedMesh.bounds;
-            }
-        }
     }
 
     public class Rigidbody : Component
@@ -111,48 +99,28 @@ namespace UnityEngine
         public float angularDamping = 0.05f;
         public RigidbodyConstraints constraints;
         public CollisionDetectionMode collisionDetectionMode;
-        public RigidbodyInterpolation interpolation;
         public Vector3 linearVelocity;
         public Vector3 angularVelocity;
         internal Vector3? movePosition;
-        internal Quaternion? moveRotation;
         internal Vector3 force;
-        internal Vector3 velocityChange;
 
         public Vector3 velocity { get => linearVelocity; set => linearVelocity = value; }
-        public float drag { get => linearDamping; set => linearDamping = value; }
-        public float angularDrag { get => angularDamping; set => angularDamping = value; }
         public Vector3 position { get => transform.position; set => transform.position = value; }
-        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
         public void MovePosition(Vector3 p) => movePosition = p;
-        public void MoveRotation(Quaternion r) => moveRotation = r;
-        public void AddForce(Vector3 f) => AddForce(f, ForceMode.Force);
-        public void AddForce(Vector3 f, ForceMode mode)
-        {
-            switch (mode)
-            {
-                case ForceMode.Force: force += f; break;
-                case ForceMode.Acceleration: force += f * mass; break;
-                case ForceMode.Impulse: velocityChange += f / mass; break;
-                default: velocityChange += f; break;
-            }
-        }
-        public void WakeUp() { }
-        public void Sleep() { }
+        public void AddForce(Vector3 f, ForceMode mode = ForceMode.Force) => force += f;
 
         internal void Integrate(float dt)
         {
             if (movePosition is Vector3 p) { transform.position = p; movePosition = null; }
-            if (moveRotation is Quaternion r) { transform.rotation = r; moveRotation = null; }
-            if (isKinematic) { force = velocityChange = Vector3.zero; return; }
-            var v = linearVelocity + velocityChange + force / Mathf.Max(1e-6f, mass) * dt;
+            if (isKinematic) { force = Vector3.zero; return; }
+            var v = linearVelocity + force / Mathf.Max(1e-6f, mass) * dt;
             if (useGravity) v += Physics.gravity * dt;
             v *= 1f / (1f + dt * linearDamping);
             if ((constraints & RigidbodyConstraints.FreezePositionX) != 0) v.x = 0f;
             if ((constraints & RigidbodyConstraints.FreezePositionY) != 0) v.y = 0f;
             if ((constraints & RigidbodyConstraints.FreezePositionZ) != 0) v.z = 0f;
             linearVelocity = v;
-            force = velocityChange = Vector3.zero;
+            force = Vector3.zero;
             transform.position += v * dt;
             var w = angularVelocity * (1f / (1f + dt * angularDamping));
             if ((constraints & RigidbodyConstraints.FreezeRotationX) != 0) w.x = 0f;
@@ -163,53 +131,38 @@ namespace UnityEngine
         }
     }
 
-    [Serializable]
-    public struct JointLimits { public float min, max, bounciness; }
-    [Serializable]
-    public struct JointSpring { public float spring, damper, targetPosition; }
-
     public class Joint : Component
     {
         public Rigidbody connectedBody;
         public Vector3 anchor, connectedAnchor, axis = Vector3.right;
         public bool autoConfigureConnectedAnchor = true;
-        public bool enableCollision;
-        public float breakForce = float.PositiveInfinity, breakTorque = float.PositiveInfinity;
     }
 
-    public class HingeJoint : Joint
-    {
-        public bool useLimits, useSpring, useMotor;
-        public JointLimits limits;
-        public JointSpring spring;
-    }
+    public class HingeJoint : Joint { }
 
     public class SpringJoint : Joint
     {
-        public float spring = 10f, damper = 0.2f, minDistance, maxDistance, tolerance = 0.025f;
+        public float spring = 10f, damper = 0.2f, minDistance, maxDistance;
     }
 
     public static class Physics
     {
         public const int AllLayers = -1;
         public const int DefaultRaycastLayers = ~(1 << 2);
-        public const int IgnoreRaycastLayer = 1 << 2;
         public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
-        public static bool queriesHitTriggers = true;
         static readonly HashSet<(Collider, Collider)> ignored = new HashSet<(Collider, Collider)>();
         static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
 
         internal static void Reset()
         {
             gravity = new Vector3(0f, -9.81f, 0f);
-            queriesHitTriggers = true;
             ignored.Clear();
             touching.Clear();
         }
 
         static IEnumerable<Collider> Colliders(int mask, QueryTriggerInteraction q)
         {
-            bool triggers = q == QueryTriggerInteraction.Collide || (q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
+            bool triggers = q != QueryTriggerInteraction.Ignore;
             return Engine.allComponents.OfType<Collider>()
                 .Where(c => c.Live && (mask & (1 << c.gameObject.layer)) != 0 && (triggers || !c.isTrigger)).ToList();
         }
@@ -246,10 +199,6 @@ namespace UnityEngine
             hitInfo = hits.OrderBy(h => h.distance).FirstOrDefault();
             return hits.Length > 0;
         }
-        public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
-            Raycast(ray, out _, maxDistance, layerMask);
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity,
-            int layerMask = DefaultRaycastLayers) => Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask);
 
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
             QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
@@ -291,25 +240,11 @@ namespace UnityEngine
             return Fill(Colliders(mask, q).Where(c => c.bounds.Intersects(box)), results);
         }
 
-        public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation, int mask = AllLayers,
-            QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-        {
-            var box = OrientedBox(center, halfExtents, orientation);
-            return Colliders(mask, q).Where(c => c.bounds.Intersects(box)).ToArray();
-        }
-
         public static int OverlapCapsuleNonAlloc(Vector3 point0, Vector3 point1, float radius, Collider[] results,
             int mask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
         {
             var box = CapsuleBox(point0, point1, radius);
             return Fill(Colliders(mask, q).Where(c => c.bounds.Intersects(box)), results);
-        }
-
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int mask = AllLayers,
-            QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-        {
-            var box = new Bounds(position, Vector3.one * radius * 2f);
-            return Colliders(mask, q).Where(c => c.bounds.Intersects(box)).ToArray();
         }
 
         // The capsule's box swept along the direction: a ray from its centre against each collider's box
@@ -359,7 +294,6 @@ namespace UnityEngine
             if (ignore) { ignored.Add((a, b)); ignored.Add((b, a)); }
             else { ignored.Remove((a, b)); ignored.Remove((b, a)); }
         }
-        public static bool GetIgnoreCollision(Collider a, Collider b) => ignored.Contains((a, b));
 
         public static void SyncTransforms() { }
 
@@ -368,7 +302,6 @@ namespace UnityEngine
             foreach (var rb in Engine.allComponents.OfType<Rigidbody>().ToList())
                 if (!rb.m_Destroyed && rb.gameObject.inScene && rb.gameObject.activeInHierarchy) rb.Integrate(dt);
             Triggers();
-            Time.FixedStepDone();
         }
 
         static void Triggers()

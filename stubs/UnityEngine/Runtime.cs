@@ -15,11 +15,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float realtimeSinceStartup { get; private set; }
-        public static double realtimeSinceStartupAsDouble => realtimeSinceStartup;
-        public static float fixedTime { get; private set; }
-        public static float fixedUnscaledDeltaTime => s_FixedDeltaTime;
-        public static float smoothDeltaTime => s_DeltaTime;
-        public static double timeAsDouble => time;
         public static int frameCount { get; private set; }
         public static float timeScale { get => s_TimeScale; set => s_TimeScale = Mathf.Max(0f, value); }
         public static float fixedDeltaTime { get => s_FixedDeltaTime; set => s_FixedDeltaTime = value; }
@@ -27,7 +22,7 @@ namespace UnityEngine
         internal static void Reset()
         {
             s_DeltaTime = 0f; s_TimeScale = 1f; s_FixedDeltaTime = 0.02f; fixedAccumulator = 0f;
-            time = unscaledDeltaTime = unscaledTime = realtimeSinceStartup = fixedTime = 0f;
+            time = unscaledDeltaTime = unscaledTime = realtimeSinceStartup = 0f;
             frameCount = 0;
         }
 
@@ -42,7 +37,6 @@ namespace UnityEngine
             fixedAccumulator += s_DeltaTime;
         }
 
-        internal static void FixedStepDone() => fixedTime += s_FixedDeltaTime;
     }
 
     public enum KeyCode
@@ -88,21 +82,14 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key) => held.Contains(K(key));
         public static bool GetKeyDown(KeyCode key) => down.Contains(K(key));
-        public static bool GetKeyUp(KeyCode key) => up.Contains(K(key));
         public static bool GetMouseButton(int button) => held.Contains(M(button));
         public static bool GetMouseButtonDown(int button) => down.Contains(M(button));
         public static bool GetMouseButtonUp(int button) => up.Contains(M(button));
         public static bool GetButton(string name) => held.Contains(B(name));
-        public static bool GetButtonDown(string name) => down.Contains(B(name));
-        public static bool GetButtonUp(string name) => up.Contains(B(name));
         public static float GetAxis(string name) => axes.TryGetValue(name, out var v) ? v : 0f;
         public static float GetAxisRaw(string name) => GetAxis(name);
-        public static bool anyKey => held.Count > 0;
-        public static bool anyKeyDown => down.Count > 0;
-        public static Vector2 mouseScrollDelta => new Vector2(0f, GetAxis("Mouse ScrollWheel"));
     }
 
-    public enum LogType { Error, Assert, Warning, Log, Exception }
 
     public static class Debug
     {
@@ -114,35 +101,21 @@ namespace UnityEngine
         }
         public static void Log(object message) => Write("Log", message);
         public static void Log(object message, Object context) => Write("Log", message);
-        public static void LogFormat(string format, params object[] args) => Write("Log", string.Format(format, args));
         public static void LogWarning(object message) => Write("Warning", message);
         public static void LogWarning(object message, Object context) => Write("Warning", message);
-        public static void LogWarningFormat(string format, params object[] args) => Write("Warning", string.Format(format, args));
         public static void LogError(object message) => Write("Error", message);
         public static void LogError(object message, Object context) => Write("Error", message);
-        public static void LogErrorFormat(string format, params object[] args) => Write("Error", string.Format(format, args));
         public static void LogException(Exception exception) => Write("Error", exception);
         public static void LogException(Exception exception, Object context) => Write("Error", exception);
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f, bool depthTest = true) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f, bool depthTest = true) { }
-        public static void Assert(bool condition) { if (!condition) Write("Error", "Assertion failed"); }
-        public static void Assert(bool condition, object message) { if (!condition) Write("Error", message); }
     }
 
-    public enum RuntimePlatform { WindowsEditor, OSXEditor, LinuxEditor, WindowsPlayer, LinuxPlayer }
 
     public static class Application
     {
         public static bool isPlaying => StandIn.Host.Playing;
-        public static bool isEditor => true;
-        public static RuntimePlatform platform => RuntimePlatform.LinuxEditor;
         public static string dataPath => StandIn.Host.DataPath;
         public static string streamingAssetsPath => System.IO.Path.Combine(StandIn.Host.DataPath, "StreamingAssets");
-        public static string persistentDataPath => System.IO.Path.GetTempPath();
         public static int targetFrameRate { get; set; } = -1;
-        public static bool isFocused => true;
         public static void Quit() => StandIn.Host.Quit();
         internal static void Reset() => targetFrameRate = -1;
     }
@@ -151,7 +124,6 @@ namespace UnityEngine
     {
         public static int width { get; internal set; } = 1920;
         public static int height { get; internal set; } = 1080;
-        public static float dpi => 96f;
     }
 
     public class YieldInstruction { }
@@ -162,8 +134,6 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { m_Seconds = seconds; }
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     public abstract class CustomYieldInstruction : IEnumerator
     {
@@ -180,20 +150,6 @@ namespace UnityEngine
         public override bool keepWaiting => false;
     }
 
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => !predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
-    }
-
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
@@ -207,17 +163,13 @@ namespace UnityEngine
 
     // ---- attributes the scripts carry ----
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property | AttributeTargets.Class, Inherited = true, AllowMultiple = false)]
     public abstract class PropertyAttribute : Attribute { }
     public sealed class HeaderAttribute : PropertyAttribute { public readonly string header; public HeaderAttribute(string header) { this.header = header; } }
     public sealed class TooltipAttribute : PropertyAttribute { public readonly string tooltip; public TooltipAttribute(string tooltip) { this.tooltip = tooltip; } }
     public sealed class SpaceAttribute : PropertyAttribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
+    public sealed class MinAttribute : PropertyAttribute { public MinAttribute(float min) { } }
     public sealed class RangeAttribute : PropertyAttribute { public readonly float min, max; public RangeAttribute(float min, float max) { this.min = min; this.max = max; } }
-    public sealed class MinAttribute : PropertyAttribute { public readonly float min; public MinAttribute(float min) { this.min = min; } }
-    public sealed class TextAreaAttribute : PropertyAttribute { public TextAreaAttribute() { } public TextAreaAttribute(int minLines, int maxLines) { } }
-    public sealed class MultilineAttribute : PropertyAttribute { public MultilineAttribute() { } public MultilineAttribute(int lines) { } }
-    public sealed class ColorUsageAttribute : PropertyAttribute { public ColorUsageAttribute(bool showAlpha) { } public ColorUsageAttribute(bool showAlpha, bool hdr) { } }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
     public sealed class RequireComponent : Attribute
@@ -229,10 +181,6 @@ namespace UnityEngine
     }
     [AttributeUsage(AttributeTargets.Class, Inherited = true)] public sealed class ExecuteInEditMode : Attribute { }
     [AttributeUsage(AttributeTargets.Class, Inherited = true)] public sealed class ExecuteAlways : Attribute { }
-    [AttributeUsage(AttributeTargets.Class, Inherited = true)] public sealed class DisallowMultipleComponent : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class SelectionBase : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } public AddComponentMenu(string menuName, int order) { } }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class DefaultExecutionOrder : Attribute { public DefaultExecutionOrder(int order) { } }
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
     public sealed class ContextMenu : Attribute
     {
