@@ -91,10 +91,6 @@ public class FreezeMemory : MonoBehaviour
 
     private void UnapplyFreeze(Freeze freeze)
     {
-        if (!freeze.enabled)
-        {
-            return;
-        }
         emulator.Unfreeze(ParseAddress(freeze.hexAddress), freeze.size);
     }
 

@@ -54,6 +54,7 @@ public class MarioTVController : MonoBehaviour
         
         // Hue shift: 0 → 0.5 linear over animationDuration
         float hueShift = Mathf.Lerp(0f, 0.5f, normalized);
+        marioMaterial.SetFloat("_HueShift", hueShift);
         
         // Background alpha: animate using logarithmic transition
         // Low values gain large visual effect quickly, and the rate of change slows over time
