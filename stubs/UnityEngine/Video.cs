@@ -1,12 +1,12 @@
 // Stand-in for UnityEngine.Video, a plain decoder: Prepare finishes on the next frame (when the url
 // names an existing file or a clip is set, else an error is logged); while playing, time and frame
-// advance at the clip's frame rate; setting frame seeks and raises seekCompleted on the next frame.
+// advance at the clip's frame rate; setting frame seeks and raises seekCompleted on the next frame;
+// a new url drops the preparation (and playback) of the old one.
 using System.IO;
 
 namespace UnityEngine.Video
 {
     public enum VideoRenderMode { CameraFarPlane, CameraNearPlane, RenderTexture, MaterialOverride, APIOnly }
-    public enum VideoSource { VideoClip, Url }
 
     public class VideoClip : Object
     {
@@ -15,24 +15,26 @@ namespace UnityEngine.Video
         public double length => frameRate > 0 ? frameCount / frameRate : 0;
     }
 
-    [RequireComponent(typeof(Transform))]
     public class VideoPlayer : Behaviour
     {
         public delegate void EventHandler(VideoPlayer source);
 
-        public string url;
+        [SerializeField] string m_Url;
+        public string url
+        {
+            get => m_Url;
+            set { if (m_Url == value) return; m_Url = value; isPrepared = isPlaying = false; }
+        }
         public VideoClip clip;
         public bool playOnAwake = true;
-        public bool isLooping;
         public VideoRenderMode renderMode = VideoRenderMode.MaterialOverride;
-        public RenderTexture targetTexture;
         public event EventHandler prepareCompleted;
         public event EventHandler seekCompleted;
 
         bool preparing, seeking;
         public bool isPrepared { get; private set; }
         public bool isPlaying { get; private set; }
-        public double time { get; set; }
+        public double time { get; private set; }
         public double frameRate => clip != null ? clip.frameRate : 30;
         public ulong frameCount => clip != null ? clip.frameCount : 0;
         public double length => clip != null ? clip.length : 0;
@@ -51,7 +53,6 @@ namespace UnityEngine.Video
             isPlaying = true;
         }
         public void Pause() => isPlaying = false;
-        public void Stop() { isPlaying = false; time = 0; }
 
         void Update()
         {
@@ -71,11 +72,7 @@ namespace UnityEngine.Video
             {
                 time += Time.deltaTime;
                 // A clip of unknown length (a url without a clip) plays on until paused.
-                if (length > 0 && time >= length)
-                {
-                    if (isLooping) time %= length;
-                    else { time = length; isPlaying = false; }
-                }
+                if (length > 0 && time >= length) { time = length; isPlaying = false; }
             }
         }
     }
