@@ -129,9 +129,10 @@ public class VideoAtomsTests
     }
 
     [Fact]
-    public void H5_TestVideoPlaysOnEnable()
+    public void H5_TestVideoPlaysOnEnableInEditModeToo()
     {
         Host.Reset();
+        Host.Playing = false;
         var vp = Player();
         var t = Make<TestVideo>(v => { v.video = vp; v.enabled = false; });
         Host.Frame();

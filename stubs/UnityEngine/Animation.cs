@@ -1,6 +1,7 @@
 // Stand-in for Unity's Animator and Animation, plain (no clips are sampled): an Animator keeps its
 // time, advanced by Update(dt) or by the frame's animator pass (deltaTime x speed, then OnAnimatorIK),
-// and keeps IK goals and weights; Animation["state"] gives an AnimationState that keeps its time.
+// and keeps IK goals and weights; Animation["state"] gives that state's AnimationState (the same one
+// each time).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -50,7 +51,6 @@ namespace UnityEngine
     public class AnimationState
     {
         public string name;
-        public float time;
     }
 
     public class Animation : Behaviour

@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.Video, a plain decoder: Prepare finishes on the next frame (when the url
 // names an existing file or a clip is set, else an error is logged); while playing, time and frame
 // advance at the clip's frame rate; setting frame seeks and raises seekCompleted on the next frame;
-// a new url drops the preparation (and playback) of the old one.
+// a new url drops the preparation (and playback) of the old one. It also runs in edit mode, as the
+// editor previews video for edit-mode scripts.
 using System.IO;
 
 namespace UnityEngine.Video
@@ -15,6 +16,7 @@ namespace UnityEngine.Video
         public double length => frameRate > 0 ? frameCount / frameRate : 0;
     }
 
+    [ExecuteAlways]
     public class VideoPlayer : Behaviour
     {
         public delegate void EventHandler(VideoPlayer source);
