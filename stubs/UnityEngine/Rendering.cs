@@ -160,7 +160,7 @@ namespace UnityEngine
         internal static void Reset() { calls.Clear(); color = Color.white; }
         public static void DrawLine(Vector3 a, Vector3 b) => calls.Add($"Line {a} {b}");
         public static void DrawWireSphere(Vector3 c, float r) => calls.Add($"WireSphere {c} {r}");
-        public static void DrawMesh(Mesh m, Vector3 p, Quaternion r, Vector3 s) => calls.Add($"Mesh {m.name} {p}");
-        public static void DrawWireMesh(Mesh m, Vector3 p, Quaternion r, Vector3 s) => calls.Add($"WireMesh {m.name} {p}");
+        public static void DrawMesh(Mesh m, Vector3 p, Quaternion r, Vector3 s) => calls.Add($"Mesh {m.name} {p} {r.eulerAngles} {s} {color}");
+        public static void DrawWireMesh(Mesh m, Vector3 p, Quaternion r, Vector3 s) => calls.Add($"WireMesh {m.name} {p} {r.eulerAngles} {s} {color}");
     }
 }
