@@ -117,10 +117,7 @@ namespace UnityEngine
         }
     }
 
-    // Plain: the default gradient, white throughout.
+    // Only held by assets (RampAsset); nothing samples it.
     [Serializable]
-    public class Gradient
-    {
-        public Color Evaluate(float time) => Color.white;
-    }
+    public class Gradient { }
 }
