@@ -115,13 +115,13 @@ public class Recoil : MonoBehaviour
             }
 
             // Recoil kick rotation
-            currentRecoilSequence.Join(
+            currentRecoilSequence.Insert(0f,
                 transform.DOLocalRotate(originalRotation.eulerAngles + finalRotationRecoil, recoilDuration)
                     .SetEase(recoilEase)
             );
 
             // Return rotation
-            currentRecoilSequence.Join(
+            currentRecoilSequence.Insert(recoilDuration,
                 transform.DOLocalRotate(originalRotation.eulerAngles, returnDuration)
                     .SetEase(returnEase)
             );
