@@ -251,6 +251,7 @@ namespace UnityEngine
 
         static void Step(Coroutine co)
         {
+            co.frame = Time.frameCount;
             while (true)
             {
                 var top = co.stack.Peek();
@@ -291,7 +292,7 @@ namespace UnityEngine
             {
                 if (co.done) continue;
                 if (!Live(co.owner)) { co.done = true; coroutines.Remove(co); continue; }
-                if (!Ready(co)) continue;
+                if (co.frame == Time.frameCount || !Ready(co)) continue; // one that yielded this frame waits for the next
                 Step(co);
                 if (co.done) coroutines.Remove(co);
             }

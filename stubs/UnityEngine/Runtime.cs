@@ -158,6 +158,7 @@ namespace UnityEngine
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object wait;
         internal float waitUntil;
+        internal int frame;
         internal bool done;
     }
 
