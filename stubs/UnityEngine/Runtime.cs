@@ -147,7 +147,18 @@ namespace UnityEngine
     {
         public float waitTime { get; set; }
         public WaitForSecondsRealtime(float time) { waitTime = time; }
-        public override bool keepWaiting => false;
+        float m_Until = -1f;
+        // The wait starts at the first check and ends waitTime unscaled seconds later.
+        public override bool keepWaiting
+        {
+            get
+            {
+                if (m_Until < 0f) m_Until = Time.realtimeSinceStartup + waitTime;
+                if (Time.realtimeSinceStartup + 1e-5f < m_Until) return true;
+                m_Until = -1f;
+                return false;
+            }
+        }
     }
 
     public sealed class Coroutine : YieldInstruction
