@@ -264,7 +264,7 @@ namespace UnityEngine
                     continue;
                 }
                 var y = top.Current;
-                if (y is IEnumerator nested) { co.stack.Push(nested); continue; }
+                if (y is IEnumerator nested && y is not CustomYieldInstruction) { co.stack.Push(nested); continue; }
                 co.wait = y;
                 co.waitUntil = y switch
                 {

@@ -68,7 +68,7 @@ namespace UnityEngine.UI
         public virtual Color color
         {
             get => m_Color;
-            set { if (m_Color == value) return; m_Color = value; SetVerticesDirty(); }
+            set { bool same = m_Color == value; m_Color = value; if (!same) SetVerticesDirty(); }
         }
         public RectTransform rectTransform => transform as RectTransform;
         // The nearest canvas among its parents (itself included).
