@@ -266,13 +266,10 @@ namespace UnityEngine
                 }
                 var y = top.Current;
                 if (y is IEnumerator nested && y is not CustomYieldInstruction) { co.stack.Push(nested); continue; }
+                // A custom wait is asked once now (a finished one goes on at once), then each frame.
+                if (y is CustomYieldInstruction c && !c.keepWaiting) continue;
                 co.wait = y;
-                co.waitUntil = y switch
-                {
-                    WaitForSeconds w => Time.time + w.m_Seconds,
-                    WaitForSecondsRealtime r => Time.realtimeSinceStartup + r.waitTime,
-                    _ => 0f
-                };
+                co.waitUntil = y is WaitForSeconds w ? Time.time + w.m_Seconds : 0f;
                 return;
             }
         }
@@ -280,7 +277,6 @@ namespace UnityEngine
         static bool Ready(Coroutine co) => co.wait switch
         {
             WaitForSeconds _ => Time.time + 1e-5f >= co.waitUntil,
-            WaitForSecondsRealtime _ => Time.realtimeSinceStartup + 1e-5f >= co.waitUntil,
             CustomYieldInstruction c => !c.keepWaiting,
             Coroutine c => c.done,
             _ => true
