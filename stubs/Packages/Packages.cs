@@ -1,7 +1,7 @@
 // Stand-ins for small outside packages the scripts name:
 // - Pixelplacement DisplayObject: Solo activates its object and deactivates sibling DisplayObjects.
 // - Plundertools CaptureTexture: Capture blits its source into its target (Graphics.Blit), counting captures.
-// - QuickOutline Outline: the outline component's Mode values (no rendering).
+// - QuickOutline Outline: the outline modes (no rendering).
 // - Animation Rigging RigBuilder: Evaluate(dt) records the evaluation (no rig is solved).
 // - URP UniversalAdditionalCameraData: keeps the volume layer mask.
 using UnityEngine;

@@ -61,7 +61,7 @@ namespace UnityEngine
             {
                 var result = m.Invoke(target, callArgs);
                 if (result is IEnumerator e && target is MonoBehaviour mb && (name == "Start" || name.StartsWith("On")))
-                    StartCoroutine(mb, e, name);
+                    StartCoroutine(mb, e);
                 return result;
             }
             catch (TargetInvocationException ex)
@@ -148,7 +148,7 @@ namespace UnityEngine
         internal static Component AddComponent(GameObject go, Type type)
         {
             foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
+                foreach (var req in rc.types)
                     if (req != null && go.GetComponent(req) == null) AddComponent(go, req);
             if (typeof(Transform).IsAssignableFrom(type))
             {
@@ -234,7 +234,7 @@ namespace UnityEngine
         }
 
         // ---- coroutines ----
-        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
             if (routine == null) throw new NullReferenceException("routine is null");
             if (!Live(owner))
@@ -242,7 +242,7 @@ namespace UnityEngine
                 Debug.LogError($"Coroutine couldn't be started because the the game object '{owner.name}' is inactive!");
                 return null;
             }
-            var co = new Coroutine { owner = owner, root = routine, methodName = methodName };
+            var co = new Coroutine { owner = owner };
             co.stack.Push(routine);
             Step(co);
             if (!co.done) coroutines.Add(co);

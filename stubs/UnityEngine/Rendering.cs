@@ -93,9 +93,7 @@ namespace UnityEngine
         public void SetFloat(string n, float v) => props[n] = v;
         public float GetFloat(string n) => Get<float>(n);
         public void SetColor(string n, Color v) => props[n] = v;
-        public Color GetColor(string n) => Get<Color>(n);
         public void SetTexture(string n, Texture v) => props[n] = v;
-        public Texture GetTexture(string n) => Get<Texture>(n);
     }
 
     public class Mesh : Object

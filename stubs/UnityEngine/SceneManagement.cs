@@ -6,16 +6,12 @@ namespace UnityEngine.SceneManagement
     {
         public int buildIndex { get; internal set; }
         public string name => "Scene" + buildIndex;
-        public bool isLoaded => true;
     }
 
-    public enum LoadSceneMode { Single, Additive }
 
     public static class SceneManager
     {
         public static Scene GetActiveScene() => new Scene { buildIndex = StandIn.Host.activeScene };
         public static void LoadScene(int sceneBuildIndex) => StandIn.Host.RequestLoad(sceneBuildIndex);
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) => LoadScene(sceneBuildIndex);
-        public static int sceneCountInBuildSettings => StandIn.Host.scenes.Count;
     }
 }
