@@ -1,4 +1,4 @@
-// Stand-in for Unity's Transform and RectTransform: local pose under a parent, the point and vector
+// Stand-in for Unity's Transform and RectTransform: local pose under a parent, world pose, the
 // point/vector conversions, rotations, sibling order and child enumeration. The math is real.
 using System;
 using System.Collections;
