@@ -31,7 +31,6 @@ namespace DG.Tweening
         internal TweenCallback onComplete, onKill;
         internal bool active = true, started, completed;
         internal float elapsed;
-        internal Sequence parent;
 
         // Captures start values; called when the tween first plays.
         internal abstract void Startup();
@@ -76,7 +75,6 @@ namespace DG.Tweening
         internal void Add(float at, Tween t)
         {
             DOTween.tweens.Remove(t);
-            t.parent = this;
             items.Add((at, t));
             // Speed-based or not, a nested tween's length is known from its settings here.
             end = Mathf.Max(end, at + t.Duration * Mathf.Max(1, t.loops));

@@ -14,7 +14,6 @@ namespace StandIn
         internal static readonly List<Action> scenes = new List<Action>();
         internal static int activeScene;
         static int? sceneToLoad;
-        static Vector3 mousePosition;
 
         public static IReadOnlyList<string> Logs => logs;
         public static bool Playing { get; set; } = true;
@@ -42,7 +41,6 @@ namespace StandIn
             scenes.Clear();
             activeScene = 0;
             sceneToLoad = null;
-            mousePosition = Vector3.zero;
             Playing = true;
             DataPath = FindDataPath();
             RenderSettings.Reset();
@@ -66,8 +64,8 @@ namespace StandIn
 
         public static Vector3 MousePosition
         {
-            get => mousePosition;
-            set { mousePosition = value; UnityEngine.Input.mousePosition = value; }
+            get => UnityEngine.Input.mousePosition;
+            set => UnityEngine.Input.mousePosition = value;
         }
         public static void Mouse(int button, bool down) => UnityEngine.Input.pending.Add((UnityEngine.Input.M(button), down));
         public static void Key(KeyCode key, bool down) => UnityEngine.Input.pending.Add((UnityEngine.Input.K(key), down));

@@ -298,12 +298,11 @@ namespace UnityEngine
         static List<Behaviour> Running() =>
             allComponents.OfType<Behaviour>().Where(b => b.awoken && b.m_Enabled && Live(b) && Allowed(b)).ToList();
 
-        static void Pass(string message, Func<Behaviour, bool> filter = null)
+        static void Pass(string message)
         {
             foreach (var b in Running())
             {
                 if (!b.started || !b.m_Enabled || !Live(b)) continue;
-                if (filter != null && !filter(b)) continue;
                 Send(b, message);
             }
         }

@@ -167,9 +167,6 @@ namespace UnityEngine
                 .Where(c => c.Live && (mask & (1 << c.gameObject.layer)) != 0 && (triggers || !c.isTrigger)).ToList();
         }
 
-        internal static bool RayBox(Collider c, Ray ray, float maxDistance, out RaycastHit hit) =>
-            RayAgainst(c.bounds, c, ray, maxDistance, out hit);
-
         static bool RayAgainst(Bounds b, Collider c, Ray ray, float maxDistance, out RaycastHit hit)
         {
             hit = default;
@@ -205,7 +202,7 @@ namespace UnityEngine
         {
             var list = new List<RaycastHit>();
             foreach (var c in Colliders(layerMask, q))
-                if (RayBox(c, ray, maxDistance, out var h)) list.Add(h);
+                if (RayAgainst(c.bounds, c, ray, maxDistance, out var h)) list.Add(h);
             return list.ToArray();
         }
 

@@ -12,8 +12,6 @@ namespace UnityEngine
         internal static float fixedAccumulator;
         public static float time { get; private set; }
         public static float deltaTime => Engine.inFixedUpdate ? s_FixedDeltaTime : s_DeltaTime;
-        public static float unscaledDeltaTime { get; private set; }
-        public static float unscaledTime { get; private set; }
         public static float realtimeSinceStartup { get; private set; }
         public static int frameCount { get; private set; }
         public static float timeScale { get => s_TimeScale; set => s_TimeScale = Mathf.Max(0f, value); }
@@ -22,7 +20,7 @@ namespace UnityEngine
         internal static void Reset()
         {
             s_DeltaTime = 0f; s_TimeScale = 1f; s_FixedDeltaTime = 0.02f; fixedAccumulator = 0f;
-            time = unscaledDeltaTime = unscaledTime = realtimeSinceStartup = 0f;
+            time = realtimeSinceStartup = 0f;
             frameCount = 0;
         }
 
@@ -30,8 +28,6 @@ namespace UnityEngine
         {
             frameCount++;
             s_DeltaTime = dt * s_TimeScale;
-            unscaledDeltaTime = dt;
-            unscaledTime += dt;
             realtimeSinceStartup += dt;
             time += s_DeltaTime;
             fixedAccumulator += s_DeltaTime;
