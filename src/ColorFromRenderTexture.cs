@@ -176,7 +176,7 @@ public class ColorFromRenderTexture : MonoBehaviour
             float gray = color.grayscale;
             // Lerp past 1 extrapolates away from gray, so a multiplier of 2 doubles the distance
             // from gray and can push channels outside 0..1, clamped below.
-            color = Color.Lerp(new Color(gray, gray, gray, color.a), color, saturationMultiplier);
+            color = Color.LerpUnclamped(new Color(gray, gray, gray, color.a), color, saturationMultiplier);
         }
 
 

@@ -42,10 +42,15 @@ public class AnimationToolsTests
         var rig = go.AddComponent<RigBuilder>();
         var updater = go.AddComponent<AnimatorUpdate>();
         updater.rigBuilder = rig;
+        var ik = go.AddComponent<SetIKTarget>();
+        ik.goal = AvatarIKGoal.RightHand;
+        ik.positionTarget = new GameObject("Target").transform;
+        ik.positionTarget.position = new Vector3(1, 2, 3);
         Host.Frame(0.05f);
-        Assert.Equal((0f, 0), (animator.playbackTime, rig.evaluations));
+        Assert.Equal((0f, 0, 0f), (animator.playbackTime, rig.evaluations, animator.GetIKPositionWeight(ik.goal)));
         updater.updateInEditMode = true;
         Host.Run(0.1f, 0.05f);
+        Assert.Equal(new Vector3(1, 2, 3), animator.GetIKPosition(ik.goal)); // the edit-mode IK preview
         Assert.Same(animator, updater.animator);
         Assert.Equal(0.1f, animator.playbackTime, Eps);
         Assert.Equal(2, rig.evaluations);

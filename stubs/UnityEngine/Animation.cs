@@ -1,7 +1,7 @@
 // Stand-in for Unity's Animator and Animation, plain (no clips are sampled): an Animator keeps its
-// time, advanced by Update(dt) or by the frame's animator pass (deltaTime x speed, then OnAnimatorIK),
-// and keeps IK goals and weights; Animation["state"] gives that state's AnimationState (the same one
-// each time).
+// time, advanced by Update(dt) or by the frame's animator pass (deltaTime x speed), each followed by
+// OnAnimatorIK, and keeps IK goals and weights; Animation["state"] gives that state's AnimationState
+// (the same one each time).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -20,7 +20,12 @@ namespace UnityEngine
             new Dictionary<AvatarIKGoal, (Vector3, Quaternion, float, float)>();
         readonly Dictionary<AvatarIKHint, (Vector3 pos, float w)> hints = new Dictionary<AvatarIKHint, (Vector3, float)>();
 
-        public void Update(float deltaTime) => playbackTime += deltaTime * speed;
+        // Evaluates the animator as Unity does: advances, then the IK pass (OnAnimatorIK).
+        public void Update(float deltaTime)
+        {
+            playbackTime += deltaTime * speed;
+            Engine.SendAll(gameObject, "OnAnimatorIK", 0);
+        }
 
         internal static void FramePass(float dt)
         {
@@ -28,7 +33,6 @@ namespace UnityEngine
             {
                 if (!a.enabled || a.m_Destroyed || !a.gameObject.inScene || !a.gameObject.activeInHierarchy) continue;
                 a.Update(dt);
-                Engine.SendAll(a.gameObject, "OnAnimatorIK", 0);
             }
         }
 

@@ -15,8 +15,8 @@ namespace UnityEngine
         public static Color red => new Color(1, 0, 0, 1);
         public static Color grey => new Color(0.5f, 0.5f, 0.5f, 1);
         public float grayscale => 0.299f * r + 0.587f * g + 0.114f * b;
-        // Not clamped: ColorFromRenderTexture relies on t past 1 extrapolating (saturation boost).
-        public static Color Lerp(Color x, Color y, float t)
+        public static Color Lerp(Color x, Color y, float t) => LerpUnclamped(x, y, Mathf.Clamp01(t));
+        public static Color LerpUnclamped(Color x, Color y, float t)
         {
             return new Color(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t);
         }
