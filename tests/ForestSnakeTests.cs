@@ -145,6 +145,15 @@ public class ForestSnakeTests
         s.snake.SetMovementFrozen(false);
         Host.Run(0.5f);
         Assert.Equal(head, s.bones[0].position);
+
+        // A lone snake after a scene whose round was running (a Reset destroys that director).
+        Build();
+        Host.Frame();
+        s = Build(director: false);
+        Point(s, goal);
+        Host.Mouse(0, true);
+        Host.Run(0.5f);
+        Assert.Equal(Vector3.zero, s.bones[0].position);
     }
 
     [Fact]

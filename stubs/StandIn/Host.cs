@@ -27,9 +27,11 @@ namespace StandIn
             return Path.Combine(Directory.GetCurrentDirectory(), "src");
         }
 
-        // Empties the scene and puts time, input, screen, logs and every stand-in's static state back.
+        // Empties the scene as an unload does and puts time, input, screen, logs and every stand-in's
+        // static state back.
         public static void Reset()
         {
+            DestroyScene();
             Engine.Reset();
             Time.Reset();
             UnityEngine.Input.Reset();
@@ -97,13 +99,19 @@ namespace StandIn
 
         internal static void RequestLoad(int index) => sceneToLoad = index;
 
+        // The scene's objects go as Unity's do when a scene unloads: OnDisable, then OnDestroy.
+        static void DestroyScene()
+        {
+            foreach (var go in new List<GameObject>(Engine.SceneObjects(true)))
+                if (go.transform.parent == null) Object.DestroyImmediate(go);
+        }
+
         internal static void AfterFrame()
         {
             if (sceneToLoad is int i)
             {
                 sceneToLoad = null;
-                foreach (var go in new List<GameObject>(Engine.SceneObjects(true)))
-                    if (go.transform.parent == null) Object.DestroyImmediate(go);
+                DestroyScene();
                 activeScene = i;
                 scenes[i]();
             }
