@@ -154,6 +154,20 @@ public class ForestSnakeTests
         Host.Mouse(0, true);
         Host.Run(0.5f);
         Assert.Equal(Vector3.zero, s.bones[0].position);
+
+        // Back along its own diagonal body, 1.55 to the side, the head is not held back.
+        s = Build();
+        Host.Frame();
+        Host.Mouse(0, true);
+        var side = new Vector3(1.1f, 0f, -1.1f);
+        Point(s, new Vector3(4f, 0f, 4f));
+        Host.Run(2f);
+        Point(s, new Vector3(4f, 0f, 4f) + side);
+        Host.Run(1f);
+        head = s.bones[0].position;
+        Point(s, new Vector3(-4f, 0f, -4f) + side);
+        Host.Run(1f);
+        Assert.True(Vector3.Distance(head, s.bones[0].position) > 9.8f); // moveSpeed 10
     }
 
     [Fact]

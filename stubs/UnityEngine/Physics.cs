@@ -1,6 +1,7 @@
 // Stand-in for Unity's physics, plain (no solver): every collider answers with its world axis-aligned
-// box (box, sphere, capsule and mesh alike). Queries, trigger events and a simple integration step
-// for non-kinematic bodies; joints hold their settings only.
+// box (a box's or mesh's rotated box; a sphere's centre ± radius; a capsule's end points ± radius).
+// Queries, trigger events and a simple integration step for non-kinematic bodies; joints hold their
+// settings only.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -37,7 +38,7 @@ namespace UnityEngine
         // The collider's box in its own space, before the transform.
         internal virtual Bounds LocalBox => new Bounds(Vector3.zero, Vector3.one);
 
-        internal Bounds WorldBox(Vector3 position, Quaternion rotation)
+        internal virtual Bounds WorldBox(Vector3 position, Quaternion rotation)
         {
             var lb = LocalBox;
             var scale = transform.lossyScale;
@@ -64,7 +65,12 @@ namespace UnityEngine
     {
         public Vector3 center;
         public float radius = 0.5f;
-        internal override Bounds LocalBox => new Bounds(center, Vector3.one * radius * 2f);
+        internal override Bounds WorldBox(Vector3 position, Quaternion rotation)
+        {
+            var s = transform.lossyScale;
+            float r = radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z)));
+            return new Bounds(position + rotation * Vector3.Scale(s, center), Vector3.one * r * 2f);
+        }
     }
 
     public class CapsuleCollider : Collider
@@ -73,14 +79,16 @@ namespace UnityEngine
         public float radius = 0.5f;
         public float height = 2f;
         public int direction = 1;
-        internal override Bounds LocalBox
+        // The segment between the two end spheres, grown by the radius (scaled by the wider cross axis).
+        internal override Bounds WorldBox(Vector3 position, Quaternion rotation)
         {
-            get
-            {
-                var size = Vector3.one * radius * 2f;
-                size[Mathf.Clamp(direction, 0, 2)] = Mathf.Max(height, radius * 2f);
-                return new Bounds(center, size);
-            }
+            var s = transform.lossyScale;
+            int d = Mathf.Clamp(direction, 0, 2);
+            float r = radius * Mathf.Max(Mathf.Abs(s[(d + 1) % 3]), Mathf.Abs(s[(d + 2) % 3]));
+            var half = Vector3.zero;
+            half[d] = Mathf.Max(0f, height * Mathf.Abs(s[d]) * 0.5f - r);
+            var c = position + rotation * Vector3.Scale(s, center);
+            return Physics.CapsuleBox(c - rotation * half, c + rotation * half, r);
         }
     }
 
@@ -222,7 +230,7 @@ namespace UnityEngine
             return b;
         }
 
-        static Bounds CapsuleBox(Vector3 p0, Vector3 p1, float radius)
+        internal static Bounds CapsuleBox(Vector3 p0, Vector3 p1, float radius)
         {
             var b = new Bounds(p0, Vector3.zero);
             b.Encapsulate(p1);
