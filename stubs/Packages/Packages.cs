@@ -42,9 +42,6 @@ namespace QuickOutline
     public class Outline : MonoBehaviour
     {
         public enum Mode { OutlineAll, OutlineVisible, OutlineHidden, OutlineAndSilhouette, SilhouetteOnly }
-        public Mode OutlineMode;
-        public Color OutlineColor = Color.white;
-        public float OutlineWidth = 2f;
     }
 }
 

@@ -8,33 +8,23 @@ namespace Yarn.Unity
 {
     public class LocalizedLine
     {
-        // The line as written, e.g. "Mary: Hello"; the part before the first ':' names the speaker.
-        public LocalizedLine(string rawText)
-        {
-            RawText = rawText;
-            int colon = rawText.IndexOf(':');
-            if (colon > 0 && rawText.Substring(0, colon).Trim().Length > 0) CharacterName = rawText.Substring(0, colon).Trim();
-            TextWithoutCharacterName = (CharacterName == null ? rawText : rawText.Substring(colon + 1)).Trim();
-        }
+        // The line as written, e.g. "Mary: Hello".
+        public LocalizedLine(string rawText) { RawText = rawText; }
 
         public string RawText { get; }
-        public string CharacterName { get; }
-        public string TextWithoutCharacterName { get; }
     }
 
     public readonly struct LineCancellationToken
     {
         public LineCancellationToken(CancellationToken nextContentToken) { NextContentToken = nextContentToken; }
-        // Cancelled by DialogueRunner.RequestNextLine or Stop.
+        // Cancelled by DialogueRunner.RequestNextLine.
         public CancellationToken NextContentToken { get; }
-        public bool IsNextContentRequested => NextContentToken.IsCancellationRequested;
     }
 
     public class DialogueOption
     {
         public LocalizedLine Line;
         public int DialogueOptionID;
-        public bool IsAvailable = true;
     }
 
     public abstract class DialoguePresenterBase : MonoBehaviour
