@@ -107,6 +107,7 @@ public class Match3JuiceTests
     public void DragsOntoNoNeighbourOffTheBoardOrWhileResolvingSwapNothing()
     {
         var grid = BuildScene();
+        grid.failedSwapClip = AudioClip.Create("fail", 8000, 1, 800, false);
         Settle(grid);
         var before = Cells(grid);
         Drag(grid, (2, 2), (3, 3));
@@ -116,9 +117,11 @@ public class Match3JuiceTests
 
         var (a, b) = FindSwap(before, makesRun: false);
         Drag(grid, a, b);
-        var (c, d) = a.x == 0 ? ((5, 4), (5, 5)) : ((0, 4), (0, 5));
+        // Seed 1: this swap matches, with or without (a, b) swapped, and leaves a and b alone.
+        var (c, d) = FindSwap(before, makesRun: true);
         Drag(grid, c, d);
         Settle(grid);
         Assert.Equal(before, Cells(grid));
+        Assert.Single(Object.FindObjectsByType<AudioSource>(FindObjectsSortMode.None), s => s.clip == grid.failedSwapClip && s.isPlaying);
     }
 }

@@ -105,6 +105,12 @@ public class PointerUiTests
         Host.DrawGizmos();
         Assert.Equal(3, Gizmos.calls.Count(c => c.StartsWith("WireSphere")));
         Assert.Equal(32, Gizmos.calls.Count(c => c.StartsWith("Line")));
+
+        // Released, the bone keeps its speed but gets no more pull.
+        Release();
+        float across = Across(nearBone);
+        Host.Run(0.2f);
+        Assert.Equal(across, Across(nearBone), 4);
     }
 
     [Fact]
@@ -124,6 +130,8 @@ public class PointerUiTests
         }
         Button(new Vector3(100, 100, 0), CTScanController.PushDirection.Up);
         Button(new Vector3(300, 100, 0), CTScanController.PushDirection.Left);
+        Button(new Vector3(100, 300, 0), CTScanController.PushDirection.Down);
+        Button(new Vector3(300, 300, 0), CTScanController.PushDirection.Right);
 
         Press(new Vector3(110, 90, 0));
         Host.Run(0.5f);
@@ -135,6 +143,15 @@ public class PointerUiTests
         Press(new Vector3(300, 100, 0));
         Host.Run(1f);
         Assert.InRange(controller.sculpture.eulerAngles.y, 268f, 272f);
+        Release();
+
+        Press(new Vector3(100, 300, 0));
+        Host.Run(0.5f);
+        Assert.InRange(controller.scanner.localPosition.y, 0.45f, 0.55f);
+        Release();
+        Press(new Vector3(300, 300, 0));
+        Host.Run(0.5f);
+        Assert.InRange(controller.sculpture.eulerAngles.y, 313f, 317f);
     }
 
     [Fact]

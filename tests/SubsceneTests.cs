@@ -102,6 +102,7 @@ public class SubsceneTests
         Host.Reset();
         var s = Sub("S", new Vector3(0, -100, 0), 512, 256, ortho: true);
         var n = Sub("N", new Vector3(0, -200, 0), 256, 256);
+        n.camera.rect = new Rect(0.25f, 0.25f, 0.5f, 0.5f); // N's viewport: the middle of its texture
         var probe = Go("Probe", n.transform).AddComponent<TestMousePositions>();
         Display(MakeCanvas(null, null, Vector3.zero), s, new Vector3(960, 540, 0), new Vector2(400, 200));
         // S's orthographic view is 4 × 2 units at aspect 2: the nested image fills it.

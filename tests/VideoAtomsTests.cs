@@ -50,8 +50,14 @@ public class VideoAtomsTests
         var r = vm.GetComponent<Renderer>();
         (Transform, bool, string) seen = default;
         vp.prepareCompleted += p => seen = (vm.transform.parent, r.enabled, p.url);
-        Host.Frame();
+        // Prepared by a caller before its Start; the parent goes inactive meanwhile.
+        vm.Prepare(() => { });
+        parent.gameObject.SetActive(false);
+        Host.Run(0.1f);
         Assert.Equal((null, false, Path.Combine(dir, "StreamingAssets", "a.mp4")), seen);
+        Assert.True(vm.transform.parent == null && !r.enabled);
+        parent.gameObject.SetActive(true);
+        Host.Frame();
         Assert.Same(parent, vm.transform.parent);
         Assert.True(r.enabled && vp.isPlaying);
 
