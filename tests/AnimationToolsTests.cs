@@ -62,14 +62,14 @@ public class AnimationToolsTests
         Host.Reset();
         var go = new GameObject("Sprite");
         var animator = go.AddComponent<Animator>();
-        go.AddComponent<LimitAnimatorFramerate>().fps = 12f;
+        go.AddComponent<LimitAnimatorFramerate>().fps = 7f;
         var seen = new List<float>();
-        for (int i = 0; i < 60; i++) { Host.Frame(1f / 60f); seen.Add(animator.playbackTime); }
-        var steps = seen.Zip(seen.Skip(1), (a, b) => b - a).Where(d => d > Eps).ToList();
-        Assert.Equal(12, steps.Count);
-        Assert.All(steps, d => Assert.Equal(1f / 12f, d, Eps));
+        for (int i = 0; i < 40; i++) { Host.Frame(0.023f); seen.Add(animator.playbackTime); }
+        var steps = Enumerable.Range(1, 39).Where(i => seen[i] - seen[i - 1] > Eps).ToList();
+        Assert.Equal(new[] { 6, 12, 18, 24, 31, 37 }, steps); // the leftover carries
+        Assert.All(steps, i => Assert.Equal(1f / 7f, seen[i] - seen[i - 1], Eps));
         Assert.Equal(0f, animator.speed);
-        Assert.Equal(1f, seen[^1], 0.01f);
+        Assert.Equal(6f / 7f, seen[^1], Eps);
     }
 
     [Fact]

@@ -106,9 +106,14 @@ public class BoxingTests
         Near(V(0.8f, 0f, 0.5f), T(a, "leftFootTarget").position);
         Click(1, V(-1f, 0.5f, 0.5f));
         Near(right, T(a, "rightFootTarget").position);
+        Click(1, V(1f, 0f, 0.2f));
+        Near(V(1f, 0f, 0.2f), T(a, "rightFootTarget").position);
 
-        Host.Key(KeyCode.A, true); Host.Run(0.1f);
-        Near(b.Head.position, T(a, "leftHandTarget").position);
+        foreach (var (k, hand) in new[] { (KeyCode.A, "left"), (KeyCode.S, "right") })
+        {
+            Host.Key(k, true); Host.Run(0.1f);
+            Near(b.Head.position, T(a, hand + "HandTarget").position);
+        }
     }
 
     [Fact]
@@ -145,6 +150,7 @@ public class BoxingTests
     public void C4_StepSnapsToTheFloorArcsAndKeepsTheHipsOverTheFeet()
     {
         var (a, _) = Scene(3f);
+        Box("Crate", null, V(-0.3f, 0.25f, 0.4f), Vector3.one * 0.5f); // untagged, under the step
         Host.Frame();
         Transform left = T(a, "leftFootTarget"), right = T(a, "rightFootTarget"), hipRest = T(a, "hipRest");
         var end = V(-0.3f, 0f, 0.4f);

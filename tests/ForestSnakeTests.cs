@@ -155,6 +155,7 @@ public class ForestSnakeTests
         var wall = new GameObject("Wall") { layer = 8 }.AddComponent<BoxCollider>();
         wall.transform.position = new Vector3(3f, 0f, 0f);
         wall.size = new Vector3(0.5f, 2f, 4f);
+        var rest = s.bones.Select(b => b.position).ToArray();
         Point(s, new Vector3(6f, 0f, 0f));
         Host.Run(0.1f);
         Assert.True(s.bones[0].position.x > 0.5f);
@@ -163,6 +164,15 @@ public class ForestSnakeTests
         Host.Run(2f);
         var head = s.bones[0].GetComponent<CapsuleCollider>();
         Assert.Equal(wall.bounds.min.x - 0.02f, head.bounds.max.x, 2);
+
+        // Frozen it stays; restored it is at rest.
+        var at = s.bones[0].position;
+        s.physics.SetMovementFrozen(true);
+        Point(s, new Vector3(-4f, 0f, 0f));
+        Host.Run(0.3f);
+        Assert.Equal(at, s.bones[0].position);
+        s.physics.RestoreRestPose();
+        Assert.Equal(rest, s.bones.Select(b => b.position).ToArray());
     }
 
     [Fact]
@@ -218,11 +228,19 @@ public class ForestSnakeTests
     public void D5_TheHeadCollectsTheGemOnce()
     {
         var s = Build();
+        var prefab = s.gemPrefab.transform;
+        new GameObject("Bob").transform.SetParent(prefab, false);
+        prefab.GetChild(0).gameObject.AddComponent<BobAnimation>();
+        var audio = new GameObject("Sound").AddComponent<AudioSource>();
+        (audio.clip, audio.playOnAwake) = (AudioClip.Create("Pickup", 44100, 1, 44100, false), false);
+        audio.transform.SetParent(prefab, false);
+        Set(s.gemPrefab, "pickupAudioSource", audio);
         Host.Frame();
         var gem = Gems().Single();
+        var (bob, sound) = (gem.transform.GetChild(1), gem.GetComponentInChildren<AudioSource>());
         var halo = gem.GetComponentInChildren<MeshRenderer>().transform;
         s.cam.transform.position = new Vector3(6f, 20f, 0f);
-        Host.Frame();
+        Host.Run(0.2f); // the gem bobs
         Assert.Equal("ForestSnake/GemHalo", halo.GetComponent<MeshRenderer>().sharedMaterial.shader.name);
         Assert.Equal(1f, Along(halo.forward, s.cam.transform.position - halo.position), 4);
 
@@ -230,11 +248,13 @@ public class ForestSnakeTests
         Host.Mouse(0, true);
         RunUntil(() => s.score.Value > 0);
         Assert.Equal(1, s.score.Value);
+        Assert.Equal(0f, bob.localPosition.y); // stopped at rest
         Set(s.gemPrefab, "pickupScaleCurve", null);
         float peak = 0f;
         RunUntil(() => { if (gem) peak = Mathf.Max(peak, gem.transform.localScale.x); return !gem; }, 2f);
         Assert.Equal(2f, peak, 1);
         Assert.True(gem == null);
+        Assert.True(sound && sound.isPlaying && sound.transform.parent == null);
         Assert.Equal(1, s.score.Value);
         var next = Gems().Single();
 

@@ -59,16 +59,16 @@ public class InputTimeTests
     {
         Host.Reset();
         var gun = Make<GunControl>();
-        gun.fireRate = 0.25f;
+        gun.fireRate = 0.3f; // 0.125 s frames leave a remainder
         var shots = new List<float>();
         gun.onFire = new UnityEngine.Events.UnityEvent();
         gun.onFire.AddListener(() => shots.Add(Time.time));
         Host.Button("Fire1", true);
         Host.Run(1f, 0.125f);
-        Assert.Equal(new[] { 0.25f, 0.5f, 0.75f, 1f }, shots);
+        Assert.Equal(new[] { 0.375f, 0.625f, 1f }, shots);
         Host.Button("Fire1", false);
         Host.Run(1f, 0.125f);
-        Assert.Equal(4, shots.Count);
+        Assert.Equal(3, shots.Count);
     }
 
     [Fact]
@@ -91,6 +91,8 @@ public class InputTimeTests
         Host.Run(0.1f, 0.05f);
         Assert.InRange(r.transform.localPosition.y, 1.879f, 1.921f);
         Assert.InRange(r.transform.localRotation.eulerAngles.x, 353.9f, 356.1f);
+        Assert.NotInRange(r.transform.localPosition.y, 1.899f, 1.901f); // not the plain kick
+        Assert.NotInRange(r.transform.localRotation.eulerAngles.x, 354.95f, 355.05f);
     }
 
     [Fact]
@@ -100,6 +102,9 @@ public class InputTimeTests
         var cam = Make<Camera>();
         cam.tag = "MainCamera";
         cam.gameObject.AddComponent<RotateCamera>();
+        cam.transform.eulerAngles = new Vector3(0, 0, 30);
+        Host.Frame(0.1f);
+        Near(Vector3.zero, cam.transform.eulerAngles); // the roll is dropped
         Host.Axis("Mouse X", 1f);
         Host.Frame(0.1f);
         Near(new Vector3(0, 8, 0), cam.transform.eulerAngles);
