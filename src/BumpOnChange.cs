@@ -18,8 +18,7 @@ public class BumpOnChange : MonoBehaviour
     Sequence currentSequence;
 
     /// <summary>
-    /// Captures the resting scale on enable; if the object is enabled mid-bump, the enlarged scale
-    /// becomes the new baseline.
+    /// Captures the resting scale on enable; a bump cut by OnDisable has already been put back.
     /// </summary>
     void OnEnable()
     {
@@ -39,10 +38,10 @@ public class BumpOnChange : MonoBehaviour
         // Unregister from atom change events
         atom.Changed.Unregister(OnAtomChanged);
         
-        // Stop any running animation when disabled
+        // Stop any running animation when disabled, completing it so the scale is back at rest
         if (currentSequence != null && currentSequence.IsActive())
         {
-            currentSequence.Kill();
+            currentSequence.Kill(true);
         }
     }
 

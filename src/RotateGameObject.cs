@@ -12,7 +12,7 @@ public class RotateGameObject : MonoBehaviour {
 
 		// In local mode only rot_speed_x is used, as a spin about transform.up.
 		if(local) 
-			transform.RotateAroundLocal( transform.up, Time.fixedDeltaTime * rot_speed_x);
+			transform.RotateAroundLocal( Vector3.up, Time.fixedDeltaTime * rot_speed_x);
 		else
 			transform.Rotate( Time.fixedDeltaTime * new Vector3(rot_speed_x, rot_speed_y, rot_speed_z));
 		

@@ -46,7 +46,8 @@ public class SetVideoFrame : MonoBehaviour
                 return;
             }
 
-            if (auto)
+            // The next seek waits for the last one to complete.
+            if (auto && !_seeking)
             {
                 // Wraps game time over the clip length, so the seek loops.
                 SetTime(Mathf.Repeat(Time.time, (float)video.length));

@@ -501,7 +501,12 @@ public class SnakeController : MonoBehaviour
         }
 
         // 2. Resolve head-body overlaps: push the body bone away, or the head if that bone would land in an obstacle.
-        if (_bones.Length < 3 || !_capsules[0]) return;
+        if (_bones.Length < 3 || !_capsules[0])
+        {
+            // The head's own obstacle push still damps the next step.
+            _headPushbackMag = headCorrectionAccum;
+            return;
+        }
 
         Vector3 headBlockedAccum = Vector3.zero;
         float headBlockedMagAccum = 0f;

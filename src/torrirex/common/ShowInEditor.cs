@@ -16,7 +16,9 @@ namespace torrirex.common
         {
             Gizmos.color = color;
             
-            var mesh = GetComponent<MeshFilter>()?.sharedMesh;
+            // Unity's null test, as the editor hands back a stand-in object for a missing component.
+            var meshFilter = GetComponent<MeshFilter>();
+            var mesh = meshFilter ? meshFilter.sharedMesh : null;
             if (mesh == null) return;
             
             if (wireframe)
