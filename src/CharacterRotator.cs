@@ -38,9 +38,10 @@ public class CharacterRotator : MonoBehaviour, IPointerUpHandler, IPointerDownHa
         
         Vector3 mousePos = Input.mousePosition;
 
-        // Yaw follows horizontal pointer movement since the last frame. Old minus new means a
-        // rightward drag gives a negative angle.
-        _character.Rotate(Vector3.up * (_rotationSpeed * (_targetPoint - mousePos).x * Time.deltaTime));
+        // Yaw follows horizontal pointer movement since the last frame, in degrees per pixel, so a
+        // drag turns as far at any frame rate. Old minus new means a rightward drag gives a
+        // negative angle.
+        _character.Rotate(Vector3.up * (_rotationSpeed * (_targetPoint - mousePos).x));
 
         // Resetting makes the next frame use only new movement.
         _targetPoint = mousePos;

@@ -18,12 +18,19 @@ public class CoinUI : MonoBehaviour
     bool isShown = false;
 
     /// <summary>
-    /// Remembers the authored position as the shown spot, then starts hidden; OnEnable running
-    /// again while shown would record hidePos as the shown spot.
+    /// Remembers the authored position as the shown spot once, so a later enable, which finds the
+    /// panel at hidePos, does not take that for it.
+    /// </summary>
+    void Awake()
+    {
+        originalPos = transform.localPosition;
+    }
+
+    /// <summary>
+    /// Starts hidden.
     /// </summary>
     void OnEnable()
     {
-        originalPos = transform.localPosition;
         transform.localPosition = hidePos;
         isShown = false;
 

@@ -43,10 +43,15 @@ public class FreezeMemory : MonoBehaviour
     }
 
     /// <summary>
-    /// Inspector edits take effect immediately.
+    /// Inspector edits take effect immediately; before OnEnable has found the emulator there is
+    /// nothing to update.
     /// </summary>
     private void OnValidate()
     {
+        if (emulator == null)
+        {
+            return;
+        }
         UpdateFreezes(freezes);
     }
 
@@ -67,7 +72,10 @@ public class FreezeMemory : MonoBehaviour
                 UnapplyFreeze(freezeToRemove);
             }
         }
-        _appliedFreezes = enabledFreezes;
+        // Copies, so an Inspector edit of an applied entry shows up as a change on the next diff.
+        _appliedFreezes = enabledFreezes
+            .Select(freeze => new Freeze { enabled = freeze.enabled, name = freeze.name, hexAddress = freeze.hexAddress, size = freeze.size })
+            .ToList();
     }
 
     private void OnDisable()

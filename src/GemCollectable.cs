@@ -250,8 +250,10 @@ public class GemCollectable : MonoBehaviour
                 float r = Mathf.Clamp01(Mathf.Sqrt(dx * dx + dy * dy));
                 // Alpha is a ring: zero inside r 0.22, rising to full by 0.72, falling from 0.78
                 // to zero at 1, with an extra fade past 0.88.
-                float ring = Mathf.SmoothStep(inner, 0.72f, r) * (1f - Mathf.SmoothStep(0.78f, outer, r));
-                float edgeFade = 1f - Mathf.SmoothStep(0.88f, 1f, r);
+                // SmoothStep eases between its first two values and clamps its third, so each edge
+                // eases 0..1 as r crosses its bounds.
+                float ring = Mathf.SmoothStep(0f, 1f, (r - inner) / (0.72f - inner)) * (1f - Mathf.SmoothStep(0f, 1f, (r - 0.78f) / (outer - 0.78f)));
+                float edgeFade = 1f - Mathf.SmoothStep(0f, 1f, (r - 0.88f) / (1f - 0.88f));
                 float alpha = Mathf.Clamp01(ring * edgeFade);
                 tex.SetPixel(x, y, new Color(1f, 1f, 1f, alpha));
             }

@@ -231,7 +231,10 @@ public class SnakePhysicsController : MonoBehaviour
             return;
         }
 
-        ResolveBoneChain();
+        // A second enable keeps the chain it resolved before: the body bones now sit under the
+        // armature, so resolving again would find the head alone.
+        if (_bones.Length == 0)
+            ResolveBoneChain();
 
         if (_bones.Length > 1)
         {

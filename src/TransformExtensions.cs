@@ -60,7 +60,10 @@ internal static class TransformExtensions
 
     public static bool ApplyDFS(this Transform t, Func<Transform, bool> action)
     {
-        action(t);
+        if (action(t))
+        {
+            return true;
+        }
         foreach(Transform tf in t)
         {
             if (tf.ApplyDFS(action))

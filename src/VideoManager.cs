@@ -41,8 +41,9 @@ public class VideoManager : Preparable
         isPrepared = vp.isPrepared;
         isPlaying = vp.isPlaying;
 
-        // Waits until the original parent is active in the hierarchy, then reattaches once.
-        if (vp.isPrepared && !_didResetParent && _originalParent.gameObject.activeInHierarchy)
+        // Waits until the original parent is active in the hierarchy, then reattaches once; a
+        // video that sat at the scene root goes back there at once.
+        if (vp.isPrepared && !_didResetParent && (_originalParent == null || _originalParent.gameObject.activeInHierarchy))
         {
             transform.parent = _originalParent;
             var renderer = GetComponent<Renderer>();

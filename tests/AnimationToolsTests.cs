@@ -216,6 +216,9 @@ public class AnimationToolsTests
         Assert.True((bool)Ext("ApplyBFS", root, (Func<Transform, bool>)(t => { seen.Add(t.name); return t.name == "B"; })));
         Assert.Equal(new[] { "Root", "A", "C", "B" }, seen);
         Assert.False((bool)Ext("ApplyBFS", deep, (Func<Transform, bool>)(t => false)));
+        seen.Clear();
+        Assert.True((bool)Ext("ApplyDFS", root, (Func<Transform, bool>)(t => { seen.Add(t.name); return t.name == "A"; })));
+        Assert.Equal(new[] { "Root", "A" }, seen); // stops at the first true
 
         a.localPosition = new Vector3(1, 1, 1);
         Ext("SetLossyScale", a, new Vector3(1, 2, 3));

@@ -124,10 +124,15 @@ public class EmulatorTVTests
         Assert.Equal(9u, emu.ReadUnsigned(0x1A, 1));
         Assert.True(emu.IsFrozen(0x20));
 
+        time.hexAddress = "22"; // an edit of an applied entry moves its freeze
+        Host.Validate(fm);
+        Assert.False(emu.IsFrozen(0x20));
+        Assert.True(emu.IsFrozen(0x22));
+
         fm.enabled = false;
-        emu.WriteUnsigned(0x20, 7, 2);
+        emu.WriteUnsigned(0x22, 7, 2);
         Host.Frame();
-        Assert.Equal(7u, emu.ReadUnsigned(0x20, 2));
+        Assert.Equal(7u, emu.ReadUnsigned(0x22, 2));
 
         fm.enabled = true;
         Entries(fm).Add(new FreezeMemory.Freeze { hexAddress = "0x30", size = 1 });

@@ -196,6 +196,11 @@ public class ForestSnakeTests
         Assert.Equal(at, s.bones[0].position);
         s.physics.RestoreRestPose();
         Assert.Equal(rest, s.bones.Select(b => b.position).ToArray());
+
+        // Enabled again, the body is still hinged to the head's new body.
+        s.physics.enabled = false;
+        s.physics.enabled = true;
+        Assert.Same(s.bones[0].GetComponent<Rigidbody>(), s.bones[1].GetComponent<HingeJoint>().connectedBody);
     }
 
     [Fact]
@@ -265,6 +270,8 @@ public class ForestSnakeTests
         s.cam.transform.position = new Vector3(6f, 20f, 0f);
         Host.Run(0.2f); // the gem bobs
         Assert.Equal("ForestSnake/GemHalo", halo.GetComponent<MeshRenderer>().sharedMaterial.shader.name);
+        var mask = (Texture2D)typeof(GemCollectable).GetField("s_haloMaskTex", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        Assert.Equal((0f, 1f), (mask.GetPixel(64, 64).a, mask.GetPixel(111, 64).a)); // a ring: clear centre, full at r 0.75
         Assert.Equal(1f, Along(halo.forward, s.cam.transform.position - halo.position), 4);
 
         Point(s, gem.transform.position);
@@ -378,5 +385,8 @@ public class ForestSnakeTests
         Assert.Equal(first, Draw(a5));
         a.Reset(43);
         Assert.NotEqual(first, Draw(a5));
+        // An unsalted slot and a salt equal to its index are still two streams.
+        var c = new GameObject("C").AddComponent<MultiStreamRandomHost>();
+        Assert.NotEqual(Draw(c.RequestStream()), Draw(c.RequestStream(0)));
     }
 }

@@ -155,13 +155,13 @@ public class PointerUiTests
     }
 
     [Fact]
-    public void DraggingTurnsTheCharacterBySpeedTimesDxTimesDt()
+    public void DraggingTurnsTheCharacterBySpeedTimesDx()
     {
         var canvas = PointerScene();
         var character = Go("Character").transform;
         var rotator = Ui<Image>(canvas, new Vector3(500, 500, 0), new Vector2(200, 200)).gameObject.AddComponent<CharacterRotator>();
         Set(rotator, "_character", character);
-        Set(rotator, "_rotationSpeed", 3f);
+        Set(rotator, "_rotationSpeed", 0.05f);
 
         Press(new Vector3(500, 500, 0));
         for (int i = 1; i <= 30; i++)
@@ -169,12 +169,19 @@ public class PointerUiTests
             Host.MousePosition = new Vector3(500 + 10 * i, 500, 0);
             Host.Frame();
         }
-        // 30 frames × 3 × 10 px × 1/60 s = 15°, leftward for a rightward drag.
+        // 0.05 × 300 px = 15°, leftward for a rightward drag.
         Assert.Equal(345f, character.eulerAngles.y, 2);
+        // The same 300 px at a tenth of the frame rate turns as far.
+        for (int i = 1; i <= 3; i++)
+        {
+            Host.MousePosition = new Vector3(800 + 100 * i, 500, 0);
+            Host.Frame(1f / 6f);
+        }
+        Assert.Equal(330f, character.eulerAngles.y, 2);
         Release();
         Host.MousePosition = new Vector3(100, 500, 0);
         Host.Run(0.2f);
-        Assert.Equal(345f, character.eulerAngles.y, 2);
+        Assert.Equal(330f, character.eulerAngles.y, 2);
     }
 
     [Fact]

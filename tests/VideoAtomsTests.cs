@@ -74,6 +74,11 @@ public class VideoAtomsTests
         Assert.False(lost.GetComponent<VideoPlayer>().isPrepared);
         Assert.Null(lost.transform.parent);
         Assert.False(lost.GetComponent<Renderer>().enabled);
+
+        // One at the scene root shows and plays once prepared.
+        var atRoot = Make<VideoManager>(m => { m.gameObject.AddComponent<MeshRenderer>(); m.videoName = "a.mp4"; });
+        Host.Run(0.1f);
+        Assert.True(atRoot.GetComponent<Renderer>().enabled && atRoot.GetComponent<VideoPlayer>().isPlaying);
         Directory.Delete(dir, true);
     }
 
@@ -166,6 +171,13 @@ public class VideoAtomsTests
         Assert.Equal(new Vector3(5f, 0f, 0f), ui.transform.localPosition);
         Host.Run(1.1f);
         Assert.Equal(hide, ui.transform.localPosition);
+
+        // Turned off and on while hidden, it still slides in to its own spot.
+        ui.gameObject.SetActive(false);
+        ui.gameObject.SetActive(true);
+        coins.Value = 2;
+        Host.Run(1f);
+        Assert.Equal(new Vector3(5f, 0f, 0f), ui.transform.localPosition);
     }
 
     [Fact]

@@ -30,21 +30,24 @@ namespace torrirex.common
 
                 var index = _streams.Count;
                 _saltToSlotIndex.Add(salt, index);
-                _saltPerSlot.Add(salt);
-                // Before any Reset, a stream is seeded from its salt alone. Reset later reseeds
+                // Salted slots take even offsets and unsalted ones odd, so the two never share a seed.
+                var offset = unchecked(salt * 2);
+                _saltPerSlot.Add(offset);
+                // Before any Reset, a stream is seeded from its offset alone. Reset later reseeds
                 // every slot with masterSeed plus the same per-slot value.
                 var seedDel = _receivedReset ? _masterSeed : 0;
                 // unchecked lets the sum wrap instead of throwing in checked builds.
-                _streams.Add(new System.Random(unchecked(seedDel + salt)));
+                _streams.Add(new System.Random(unchecked(seedDel + offset)));
                 return new RngStream(this, index);
             }
 
             {
                 var index = _streams.Count;
-                // Unsalted slots use their own index as the seed offset.
-                _saltPerSlot.Add(index);
+                // Unsalted slots use an odd offset made from their own index.
+                var offset = unchecked(index * 2 + 1);
+                _saltPerSlot.Add(offset);
                 var seedDel = _receivedReset ? _masterSeed : 0;
-                _streams.Add(new System.Random(unchecked(seedDel + index)));
+                _streams.Add(new System.Random(unchecked(seedDel + offset)));
                 return new RngStream(this, index);
             }
         }
