@@ -28,7 +28,7 @@ public class AdjustTimeScale : MonoBehaviour {
             Time.fixedDeltaTime = 0.02f * Time.timeScale;
             // if text mesh is asigned updates the text
             if (textMesh != null)
-                textMesh.text = "Time Scale : " + System.Math.Round((double)Time.timeScale, 2).ToString();
+                textMesh.text = "Time Scale : " + System.Math.Round(Time.timeScale, 2).ToString();
         }
 
         // if scroll on the way down
@@ -43,7 +43,7 @@ public class AdjustTimeScale : MonoBehaviour {
 
             // if text mesh is asigned updates the text
             if (textMesh != null)
-                textMesh.text = "Time Scale : " + System.Math.Round((double)Time.timeScale, 2).ToString();
+                textMesh.text = "Time Scale : " + System.Math.Round(Time.timeScale, 2).ToString();
         }
 
 

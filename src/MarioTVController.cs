@@ -30,7 +30,7 @@ public class MarioTVController : MonoBehaviour
         turokEmulator.OnRunning += () =>
         {
             turokEmulator.Pause();
-            turokEmulator.WatchUnsigned((long)0x2C1585, 1, true, null, (uint value) =>
+            turokEmulator.WatchUnsigned(0x2C1585, 1, true, null, (uint value) =>
             {
                 // A watched value of 0 maps to 0 and 30 or more maps to 2176; 15 gives 1088.
                 // Values above 30 are clamped.

@@ -1,9 +1,8 @@
-using String = System.String;
-using Globalization = System.Globalization;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityHawk;
 using System;
+using System.Globalization;
 
 /// <summary>
 /// Watches emulator memory at a hex address and raises an event with each new value.
@@ -11,17 +10,16 @@ using System;
 public class WatchMemory : MonoBehaviour
 {
     public Emulator emulator;
-    public String hexAddress;
+    public string hexAddress;
     public int size;
     public UnityEvent<uint> onValueChanged;
 
     Action _toInvoke;
 
     void Start() {
-        var address = 0L;
         // The address must be plain hex digits; a 0x prefix makes parsing fail and disables the
         // watch.
-        if (!Int64.TryParse(hexAddress, Globalization.NumberStyles.HexNumber, null, out address)) {
+        if (!long.TryParse(hexAddress, NumberStyles.HexNumber, null, out var address)) {
             Debug.LogWarning($"Invalid hex address: {hexAddress}");
             return;
         }
