@@ -106,7 +106,7 @@ public class _20260101Controller : MonoBehaviour
         wobble.interval = interval;
         wobble.StartAnimating();
         // With SetSpeedBased, moveSpeed is units per second rather than a duration.
-        var twTween = t.DOMove(target, moveSpeed).SetSpeedBased().SetEase(Ease.Linear).OnComplete(
+        var tween = t.DOMove(target, moveSpeed).SetSpeedBased().SetEase(Ease.Linear).OnComplete(
             () => {
                 wobble.StopAnimating();
             }
@@ -115,7 +115,7 @@ public class _20260101Controller : MonoBehaviour
                     wobble.StopAnimating();
                 }
             );
-        tw.Add(twTween);
+        tw.Add(tween);
     }
 
     [YarnCommand("CherryTreeSequence")]
@@ -203,6 +203,6 @@ public class TweenCollection {
     public void Clear() => tweens.Clear();
 
     public void KillAll() {
-        foreach(var twTween in tweens) twTween.Kill();
+        foreach(var tween in tweens) tween.Kill();
     }
 }

@@ -531,9 +531,9 @@ public class SnakeController : MonoBehaviour
             // Project the candidate body-bone pushback onto the floor plane and check that it
             // wouldn't put the bone into a non-snake obstacle. If it would, push the head back
             // instead (which also slows the head). Otherwise move the body bone.
-            Vector3 candHead = Flat(_bones[i].position + pushV, y);
+            Vector3 candBone = Flat(_bones[i].position + pushV, y);
             ToWorldCapsule(_capsules[i], out var bp0, out var bp1, out float bradius);
-            Vector3 horizDelta = candHead - _bones[i].position; // XZ only thanks to Flat()
+            Vector3 horizDelta = candBone - _bones[i].position; // XZ only thanks to Flat()
             // Radius is shrunk by 2% so a bone just touching a wall after its step 1 push still
             // counts as free; without it, every bone resting against a wall would bounce the push
             // back onto the head.
@@ -556,7 +556,7 @@ public class SnakeController : MonoBehaviour
             }
             else
             {
-                _bones[i].position = candHead;
+                _bones[i].position = candBone;
             }
         }
 

@@ -35,9 +35,9 @@ namespace torrirex.common
                 _saltPerSlot.Add(offset);
                 // Before any Reset, a stream is seeded from its offset alone. Reset later reseeds
                 // every slot with masterSeed plus the same per-slot value.
-                var seedDel = _receivedReset ? _masterSeed : 0;
+                var baseSeed = _receivedReset ? _masterSeed : 0;
                 // unchecked lets the sum wrap instead of throwing in checked builds.
-                _streams.Add(new System.Random(unchecked(seedDel + offset)));
+                _streams.Add(new System.Random(unchecked(baseSeed + offset)));
                 return new RngStream(this, index);
             }
 
@@ -46,8 +46,8 @@ namespace torrirex.common
                 // Unsalted slots use an odd offset made from their own index.
                 var offset = unchecked(index * 2 + 1);
                 _saltPerSlot.Add(offset);
-                var seedDel = _receivedReset ? _masterSeed : 0;
-                _streams.Add(new System.Random(unchecked(seedDel + offset)));
+                var baseSeed = _receivedReset ? _masterSeed : 0;
+                _streams.Add(new System.Random(unchecked(baseSeed + offset)));
                 return new RngStream(this, index);
             }
         }
@@ -90,9 +90,9 @@ namespace torrirex.common
                 // An empty or inverted range returns min without drawing, so the stream does not
                 // advance.
                 if (maxInclusive <= minInclusive) return minInclusive;
-                var i = Rng.NextDouble();
+                var sample = Rng.NextDouble();
                 // NextDouble is below 1, so results run from min up to, but not reaching, max.
-                return (float)(minInclusive + i * (maxInclusive - minInclusive));
+                return (float)(minInclusive + sample * (maxInclusive - minInclusive));
             }
 
             public int Next(int minInclusive, int maxExclusive)
