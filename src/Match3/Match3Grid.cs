@@ -376,9 +376,8 @@ namespace Match3 {
         }
 
         private float ComboIntensityMul() {
-            // The upper bound reuses ShakeDramaPerChainStep, which is 1.35 and equal to the Range
-            // maximum on comboIntensity.
-            return Mathf.Clamp(comboIntensity, 0.65f, ShakeDramaPerChainStep);
+            // The same bounds as the Range on comboIntensity.
+            return Mathf.Clamp(comboIntensity, 0.65f, 1.35f);
         }
 
         /// <summary>
@@ -440,10 +439,9 @@ namespace Match3 {
             if (mainCamera != null) {
                 float dur = shakeDuration * durMul;
                 float strength = shakeIntensity * ampMul * intensity;
-                // Vibrato scales with drama using the per-chain-step constant as its slope,
-                // staying within 12 to 28.
+                // Vibrato scales with drama, staying within 12 to 28.
                 int vibrato = Mathf.Clamp(
-                    Mathf.RoundToInt(14f + drama * ShakeDramaPerChainStep),
+                    Mathf.RoundToInt(14f + drama * 1.35f),
                     12,
                     28);
                 float randomness = Mathf.Clamp(58f + drama * 2.2f, 52f, 84f);
