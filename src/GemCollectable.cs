@@ -253,7 +253,7 @@ public class GemCollectable : MonoBehaviour
                 // SmoothStep eases between its first two values and clamps its third, so each edge
                 // eases 0..1 as r crosses its bounds.
                 float ring = Mathf.SmoothStep(0f, 1f, (r - inner) / (0.72f - inner)) * (1f - Mathf.SmoothStep(0f, 1f, (r - 0.78f) / (outer - 0.78f)));
-                float edgeFade = 1f - Mathf.SmoothStep(0f, 1f, (r - 0.88f) / (1f - 0.88f));
+                float edgeFade = 1f - Mathf.SmoothStep(0f, 1f, (r - 0.88f) / (outer - 0.88f));
                 float alpha = Mathf.Clamp01(ring * edgeFade);
                 tex.SetPixel(x, y, new Color(1f, 1f, 1f, alpha));
             }
